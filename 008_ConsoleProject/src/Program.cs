@@ -1,0 +1,105 @@
+using System;
+using JallavexUpgradeProject;
+using JallavexUpgradeProject.Logger;
+using System.ServiceProcess;
+using System.Diagnostics;
+
+
+namespace ConsoleProject
+{
+    class Program
+    {
+        private const string TEST_PROCESS_NAME = "jallavex.synchronizer";
+        private const string WINDOWS_SERVICE_PROCESS_NAME = "Jallavex Synchronization Service";
+        private const string MSG_DOUPGRADE_SUCCEED = "The sources were updated.";
+        private const string MSG_DOUPGRADE_FAILED = "The sources weren't updated.";
+        private const string MSG_START_SERVICE = "Couldn't start the windows service.";
+        private const string MSG_STOP_SERVICE = "Couldn't stop the windows service.";
+        private const string MSG_START_PROCESS = "Couldn't start the process.";
+        private const string MSG_STOP_PROCESS = "Couldn't stop the process.";
+        /// <summary>
+        /// 60000 ms = 60 seconds.
+        /// </summary>
+        private const int TIMEOUT = 60000;      
+
+        static void Main(string[] args)
+        {
+            IUpgrade upgrade = new Upgrade();
+            string processPath = string.Empty;
+            bool process = false;
+            Process[] prs = Process.GetProcesses();
+
+            foreach (Process pr in prs)
+            {
+                // Case-insensitive prefix match. Because of the break, only the first matching
+                // process is killed and later restarted.
+                if (pr.ProcessName.ToLower().StartsWith(TEST_PROCESS_NAME))
+                {
+                    // Read the executable path before Kill, because once the process has exited
+                    // its module list can no longer be read. Modules[0] is the process's main
+                    // executable.
+                    processPath = pr.Modules[0].FileName;
+                    pr.Kill();                    
+                    process = true;
+                    break;
+                }
+            }
+           
+            if (!process) 
+            {
+                LoggerManager.WriteMessge(MSG_DOUPGRADE_SUCCEED, EventLogEntryType.Information);
+            }
+            // This runs after the synchronizer has been killed and before it is restarted.
+            if (upgrade.DoUpgrade())
+            {
+                LoggerManager.WriteMessge(MSG_DOUPGRADE_SUCCEED, EventLogEntryType.Information);
+            }
+            else 
+            {
+                LoggerManager.WriteMessge(MSG_DOUPGRADE_FAILED, EventLogEntryType.Information);
+            }
+
+            // The path stays empty when no running synchronizer was found, so nothing is restarted
+            // in that case.
+            if (!string.IsNullOrEmpty(processPath))
+            {
+                Process.Start(processPath);
+            }
+        }
+       
+        private static void StopService(string serviceName, int timeoutMilliseconds)
+        {
+            ServiceController service = new ServiceController(serviceName);
+            try
+            {
+                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+
+                service.Stop();
+                // If the Stopped status is not reached within the timeout, WaitForStatus throws;
+                // the catch below logs it instead of rethrowing.
+                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+            }
+            catch
+            {               
+                LoggerManager.WriteMessge(MSG_STOP_SERVICE, EventLogEntryType.Information);
+            }
+        }
+        private static void StartService(string serviceName, int timeoutMilliseconds)
+        {
+            ServiceController service = new ServiceController(serviceName);
+            try
+            {
+                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+
+                service.Start();
+                // If the Running status is not reached within the timeout, WaitForStatus throws,
+                // and the catch logs it.
+                service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+            }
+            catch
+            {              
+                LoggerManager.WriteMessge(MSG_START_SERVICE, EventLogEntryType.Information);
+            }
+        }
+    }
+}
