@@ -559,6 +559,14 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         /// With folderPath true the argument is the folder itself; otherwise its parent directory
         /// is used. The lock keeps this from interleaving with a dispatch pass.
         /// </summary>
+        /// <summary>
+        /// True while no event waits in a queue and no path is being downloaded or uploaded.
+        /// </summary>
+        internal static bool IsIdle
+        {
+            get { return Current.eventsQueue.Count == 0 && Current.pendingEventsQueue.Count == 0 && Current.pendingFolders.Count == 0 && Current.downloading.Count == 0 && Current.uploading.Count == 0; }
+        }
+
         internal static void UnsetPendingFoldersByFilePath(string filePath, bool folderPath = false)
         {
             lock (EventsManager.Current.pendingFoldersToIgnore)

@@ -100,6 +100,22 @@ namespace Jallavex.Synchronization.Service.WCF.Clients
 			}
 		}
 
+		/// <summary>
+		/// Logs the error, then rethrows it.
+		/// </summary>
+		public Gateway.WS.Sync.LatestVersionDetails GetLatestVersionDetails()
+		{
+			try
+			{
+				return (Gateway.WS.Sync.LatestVersionDetails)Invoke("GetLatestVersionDetails", new object[0]);
+			}
+			catch (Exception e)
+			{
+				System.Diagnostics.EventLog.WriteEntry("Jallavex", "GetLatestVersionDetails - " + e.ToString(), System.Diagnostics.EventLogEntryType.Error);
+				throw e;
+			}
+		}
+
 		public void Ping(string token)
 		{
 			try

@@ -7,6 +7,7 @@ using Jallavex.Synchronization.Service.Settings;
 using Jallavex.Synchronization.Service.SyncFilesList;
 using Jallavex.Synchronizer.Service.SyncFoldersList;
 using Jallavex.Synchronizer.Service.SyncSelective;
+using FolderIcons = Jallavex.Synchronization.Service.FolderManipulations.Icons;
 
 namespace Jallavex.Synchronization.Service.WCF.Services
 {
