@@ -250,8 +250,8 @@ namespace BrimeRia.Infra.Communication
                     serializer = new DataContractSerializer(type);
                 }
                 
-                // The writer encodes with Encoding.Default and indents its output.
-                using (XmlTextWriter xwtr = new XmlTextWriter(wrMemStrm, Encoding.Default))
+                // The writer encodes as UTF-8 without a byte order mark, as the result is decoded, and indents its output.
+                using (XmlTextWriter xwtr = new XmlTextWriter(wrMemStrm, new UTF8Encoding(false)))
                 {
                     // Indentación.
                     xwtr.Formatting = System.Xml.Formatting.Indented;

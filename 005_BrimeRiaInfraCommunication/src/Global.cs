@@ -191,7 +191,7 @@ namespace BrimeRia.Infra.Communication
             if (index >= 0)
                 Context.OutgoingMessageHeaders.RemoveAt(index);
 
-            Context.OutgoingMessageHeaders.Add(MessageHeader.CreateHeader(HeaderNames.UserToken, "urn:BrimeRia.Infra.Security.Entities", token));
+            Context.OutgoingMessageHeaders.Add(MessageHeader.CreateHeader(HeaderNames.UserToken, "urn:BrimeRia.Infra.Security.Entities", token, new System.Runtime.Serialization.DataContractSerializer(typeof(UserToken))));
         }
 
         public static UserToken GetToken(OperationContext Context)

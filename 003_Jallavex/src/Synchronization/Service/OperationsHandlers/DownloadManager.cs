@@ -26,11 +26,16 @@ namespace Jallavex.Synchronization.Service.OperationsHandlers
         }
 
         /// <summary>
-        /// The file takes the remote modification time, so the upload rule sees it unchanged.
+        /// A document already in the index goes to its indexed place unless the event worked out
+        /// another. The file takes the remote modification time, so the upload rule sees it
+        /// unchanged.
         /// </summary>
         private static void Download(IEvent ev)
         {
             var fileInfo = ev.FileInfo;
+            jallavex_sync_filesItem entry;
+            if (fileInfo.LocalFilePath == null && JallavexSyncFilesListManager.TryGetFileList(JallavexSyncFilesListManager.HandlerTypes.Jallavex, fileInfo, out entry))
+                fileInfo.LocalFilePath = entry.pth;
             string path = fileInfo.LocalFilePath;
             string error = null;
             EventsManager.Downloading(path);
