@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.ServiceModel;
@@ -43,8 +42,8 @@ namespace JallavexUpgradeProject
             try
             {
                 LatestVersionDetails latest = GetLatestVersionDetails();
-                Version offered = Normalize(Version.Parse(latest.SynchronizationDesktopVersion));
-                Version current = Normalize(GetSynchronizerVersion(Path.Combine(folder, SynchronizerFileName)));
+                Version offered = Version.Parse(latest.SynchronizationDesktopVersion);
+                Version current = AssemblyName.GetAssemblyName(Path.Combine(folder, SynchronizerFileName)).Version;
                 if (offered <= current)
                 {
                     LoggerManager.WriteMessge("The synchronizer " + current + " is current (the gateway offers " + offered + ").", EventLogEntryType.Information);
@@ -90,60 +89,24 @@ namespace JallavexUpgradeProject
         }
 
         /// <summary>
-        /// The assembly version; for a file that is no .NET assembly, its file version.
-        /// </summary>
-        private static Version GetSynchronizerVersion(string path)
-        {
-            if (!File.Exists(path))
-                throw new FileNotFoundException("No synchronizer beside the upgrader.", path);
-            try
-            {
-                return AssemblyName.GetAssemblyName(path).Version;
-            }
-            catch (BadImageFormatException)
-            {
-                return Version.Parse(FileVersionInfo.GetVersionInfo(path).FileVersion);
-            }
-        }
-
-        // "1.2" and "1.2.0.0" are the same version.
-        private static Version Normalize(Version v)
-        {
-            return new Version(v.Major, v.Minor, Math.Max(v.Build, 0), Math.Max(v.Revision, 0));
-        }
-
-        /// <summary>
-        /// Unpacks every entry over the folder, overwriting, and returns the number of files. Each file
-        /// is written beside its target and then renamed over it, so a program still mapping the old
-        /// file keeps it whole. No entry may lead out of the folder.
+        /// Unpacks every entry over the folder, overwriting, and returns the number of files.
         /// </summary>
         private int Extract(string zip)
         {
+            int files = 0;
             using (ZipArchive archive = ZipFile.OpenRead(zip))
             {
-                var entries = archive.Entries.Select(e => new
+                foreach (var entry in archive.Entries)
                 {
-                    Entry = e,
-                    IsFolder = e.FullName.EndsWith("/") || e.FullName.EndsWith("\\"),
-                    Target = Path.GetFullPath(Path.Combine(folder, e.FullName.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar)))
-                }).ToList();
-                var outside = entries.FirstOrDefault(e => !e.Target.StartsWith(folder + Path.DirectorySeparatorChar, StringComparison.Ordinal));
-                if (outside != null)
-                    throw new InvalidDataException("The entry " + outside.Entry.FullName + " lies outside the folder.");
-
-                int files = 0;
-                foreach (var e in entries)
-                {
-                    Directory.CreateDirectory(e.IsFolder ? e.Target : Path.GetDirectoryName(e.Target));
-                    if (e.IsFolder) continue;
-                    string part = e.Target + ".upgrade";
-                    e.Entry.ExtractToFile(part, true);
-                    if (File.Exists(e.Target)) File.Delete(e.Target);
-                    File.Move(part, e.Target);
+                    string target = Path.Combine(folder, entry.FullName.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    if (entry.Name.Length == 0)
+                        continue;
+                    entry.ExtractToFile(target, true);
                     files++;
                 }
-                return files;
             }
+            return files;
         }
     }
 }

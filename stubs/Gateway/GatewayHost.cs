@@ -1,5 +1,6 @@
 // Stand-in for the product's gateway server, written from the client's calls.
 using System.Collections.Concurrent;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace Jallavex.Gateway.Stub;
@@ -9,6 +10,7 @@ namespace Jallavex.Gateway.Stub;
 public class GatewayHost : IDisposable
 {
     const string Folder = GatewayKeys.FolderFamilyCode, Modified = "MODIFIED", FileVersion = "SYNC_FILE_VERSION";
+    static readonly Regex PartFile = new(@"^\..+\.[0-9a-f]{32}\.part$");
     readonly object gate = new();
     readonly Dictionary<string, (DateTime at, bool created)> pending = new();
     readonly HashSet<string> knownFolders = new();
@@ -20,7 +22,7 @@ public class GatewayHost : IDisposable
     public GatewayHost(GatewaySettings settings)
     {
         Settings = settings;
-        Repository = new Repository(settings.RepositoryFolder, settings.Storage);
+        Repository = new Repository(settings.RepositoryFolder, () => settings.Storage);
         Service = new JallavexSyncServiceStub(settings, Repository);
     }
 
@@ -104,8 +106,9 @@ public class GatewayHost : IDisposable
     void Raise(string path, bool created, HashSet<string> due)
     {
         if (!path.StartsWith(Repository.Root + Path.DirectorySeparatorChar, StringComparison.Ordinal)) return;
+        if (PartFile.IsMatch(Path.GetFileName(path))) return; // the S3 stand-in writes ".<name>.<guid>.part", then renames it
         var segments = path.Substring(Repository.Root.Length + 1).Split(Path.DirectorySeparatorChar);
-        if (segments.Length < 2 || !long.TryParse(segments[0], out var t)) return;
+        if (segments.Length < 2 || !long.TryParse(segments[0], out var t) || !Settings.Organizations.ContainsKey(t)) return; // not a tenant's
         bool isDir = Directory.Exists(path), isFile = File.Exists(path), wasDir;
         lock (knownFolders)
         {

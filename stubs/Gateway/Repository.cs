@@ -2,6 +2,8 @@
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
+using Amazon.S3;
+using Amazon.S3.Model;
 
 namespace Jallavex.Gateway.Stub;
 
@@ -12,11 +14,13 @@ public class Repository
     public const string DocumentFamilyCode = "DOCUMENT";
     static readonly char Sep = Path.DirectorySeparatorChar;
     readonly ConcurrentDictionary<Guid, (long tenant, string rel)> events = new();
+    readonly Func<StorageAccessInfo> storage;
 
-    public Repository(string root, StorageAccessInfo storage) { Root = Path.GetFullPath(root); Storage = storage; }
+    // storage is asked on each use, so the settings' storage can be switched while the host runs.
+    public Repository(string root, Func<StorageAccessInfo> storage) { Root = Path.GetFullPath(root); this.storage = storage; }
 
     public string Root { get; }
-    public StorageAccessInfo Storage { get; }
+    public StorageAccessInfo Storage => storage();
 
     // Stable ids: folders and documents alike, from tenant and path, so deleted paths have theirs too.
     public static Guid IdOf(long tenantId, string rel) => Hash(tenantId + "/" + rel.Replace(Sep, '/').Trim('/'));
@@ -78,27 +82,48 @@ public class Repository
     public Guid NewEvent(long t, string rel) { var id = Guid.NewGuid(); events[id] = (t, rel); return id; }
     public string EventFile(long t, Guid eventId) => events.TryGetValue(eventId, out var e) && e.tenant == t ? FullPath(t, e.rel) : null;
 
-    // Storage: only these know LOCAL from AWS, which is not served yet.
-    bool IsLocal => string.Equals(Storage.StorageType ?? "LOCAL", "LOCAL", StringComparison.OrdinalIgnoreCase);
-    Exception NotServed() => new NotSupportedException("Storage type " + Storage.StorageType + " is not served by the gateway stand-in yet");
-
-    // FILE_PATH: the repository file's absolute path (LOCAL) or its object key.
-    public string StorageReference(long t, string file) => IsLocal ? file : throw NotServed();
-    // Uploaded content behind a temp path (LOCAL) or key.
-    public Stream ReadContent(string reference) => IsLocal ? File.OpenRead(reference) : throw NotServed();
-    public void DeleteContent(string reference) { if (IsLocal) File.Delete(reference); else throw NotServed(); }
-
-    public void WriteContent(string file, Stream content)
+    // Storage: only these know LOCAL from AWS. With AWS the repository lies in the bucket's folder of the S3
+    // stand-in (<JALLAVEX_S3_ROOT>/<AWSAppBucket>/...), a file's key is its path below that folder with '/',
+    // and content goes through the S3 client; the listing still reads the folder.
+    bool IsLocal => (Storage.StorageType ?? "LOCAL").ToUpperInvariant() switch
     {
-        if (!IsLocal) throw NotServed();
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        using (var target = new FileStream(file, FileMode.Create, FileAccess.Write)) content.CopyTo(target);
+        "LOCAL" => true, "AWS" => false,
+        _ => throw new NotSupportedException("Storage type " + Storage.StorageType + " is not served by the gateway stand-in"),
+    };
+    AmazonS3Client S3() => new AmazonS3Client(Storage.AWSAccessKey, Storage.AWSSecretKey);
+
+    public string Key(string file)
+    {
+        var s3Root = Environment.GetEnvironmentVariable(AmazonS3Client.RootVariable);
+        var bucket = Path.GetFullPath(Path.Combine(string.IsNullOrEmpty(s3Root) ? Path.Combine(Path.GetTempPath(), "jallavex-s3") : s3Root,
+            Storage.AWSAppBucket ?? "")) + Sep;
+        if (!file.StartsWith(bucket, StringComparison.Ordinal))
+            throw new InvalidOperationException("With AWS storage the repository must lie in the bucket's folder " + bucket);
+        return file.Substring(bucket.Length).Replace(Sep, '/');
     }
 
-    // Moves an upload from its temp place into a repository file.
+    // FILE_PATH: the repository file's absolute path (LOCAL) or its object key.
+    public string StorageReference(long t, string file) => IsLocal ? file : Key(file);
+
+    // Moves an upload from its temp path (LOCAL) or its key under AWSTempFolder (AWS) into a repository file.
     public void Store(string reference, string file)
     {
-        using (var content = ReadContent(reference)) WriteContent(file, content);
-        DeleteContent(reference);
+        if (IsLocal)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (var content = File.OpenRead(reference))
+            using (var target = new FileStream(file, FileMode.Create, FileAccess.Write)) content.CopyTo(target);
+            File.Delete(reference);
+            return;
+        }
+        var temp = (Storage.AWSTempFolder ?? "").Trim('/');
+        if (temp.Length > 0 && !reference.StartsWith(temp + "/", StringComparison.Ordinal))
+            throw new InvalidOperationException("The upload " + reference + " is not under the temp folder " + temp);
+        string bucket = Storage.AWSAppBucket, key = Key(file);
+        using (var s3 = S3())
+        {
+            s3.CopyObject(new CopyObjectRequest { SourceBucket = bucket, SourceKey = reference, DestinationBucket = bucket, DestinationKey = key }).Dispose();
+            s3.DeleteObject(new DeleteObjectRequest { BucketName = bucket, Key = reference }).Dispose();
+        }
     }
 }

@@ -13,7 +13,6 @@ namespace Backend.Tests.BrimeRia
 {
     public class ObjectClientTests : IClassFixture<EchoHost>
     {
-        const string ReplyHeadersFault = "Mono's WCF client never exposes a reply's headers through OperationContext";
         static readonly Guid CallId = Guid.NewGuid();
         readonly EchoHost host;
 
@@ -82,7 +81,7 @@ namespace Backend.Tests.BrimeRia
             Assert.Equal(("echo:b", "state"), (args.GetResult<string>(), args.UserState));
         }
 
-        [Fact(Skip = ReplyHeadersFault)]
+        [Fact]
         public void BeginTurnsAFaultHeaderIntoFaultNttException()
         {
             host.Service.Probe = c => Global.SetFault(new FaultNtt("APP10186 not in context"), c);

@@ -46,9 +46,9 @@ namespace Jallavex.Synchronizer
             Add(setFolder, 418, 94, 90).Click += (s, e) => SetFolder();
             Add(syncNow, 110, 124, 90).Click += (s, e) => SyncNow();
             Add(message, 12, 158, 496);
-            Add(status, 12, 182, 496);
-            Add(new Label { Text = "Latest synced files" }, 12, 210, 200);
-            Add(files, 12, 230, 496).Height = 178;
+            Add(status, 12, 182, 496).Height = 34;
+            Add(new Label { Text = "Latest synced files" }, 12, 220, 200);
+            Add(files, 12, 244, 496).Height = 166;
             timer.Tick += (s, e) => RefreshStatus();
 
             var settings = client.GetCurrentSettings();
@@ -56,7 +56,8 @@ namespace Jallavex.Synchronizer
             folder.Text = settings.SyncFolder;
             if (!string.IsNullOrEmpty(settings.Organization))
                 organizations.SelectedIndex = organizations.Items.Add(new KeyValuePair<long, string>(-1, settings.Organization));
-            Say(settings.hasPassword ? "Logged in." : "Not logged in: enter the user name and password.");
+            // A saved session token; the agent's status shows whether the gateway still accepts it.
+            Say(settings.hasPassword ? "Saved login found." : "Not logged in: enter the user name and password.");
             RefreshStatus();
         }
 
@@ -160,7 +161,7 @@ namespace Jallavex.Synchronizer
         internal void RefreshStatus()
         {
             var s = client.GetCurrentStatus();
-            status.Text = string.Format("Agent: {0}   Synchronization: {1}   Files in sync: {2}   Upgrade check: {3}",
+            status.Text = string.Format("Agent: {0}   Synchronization: {1}\nFiles in sync: {2}   Upgrade check: {3}",
                 s.AgentStatus, s.SyncronizationStatus, s.FilesInSync, s.UpgradeCheckStatus);
             var synced = client.GetSyncedFiles(LatestFiles);
             var lines = synced == null ? new[] { "(the list could not be read)" } : synced.items.Select(item => item.pth).ToArray();
@@ -179,7 +180,7 @@ namespace Jallavex.Synchronizer
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
-            timer.Stop();
+            timer.Dispose();
             base.OnFormClosed(e);
         }
     }

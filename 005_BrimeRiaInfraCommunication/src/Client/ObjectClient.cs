@@ -49,6 +49,7 @@ namespace BrimeRia.Infra.Communication.Client
 		public ObjectClient(Binding binding, EndpointAddress address)
 		{
 			ChannelFactory = new ChannelFactory<TServiceContract>(binding, address);
+			ChannelFactory.Endpoint.Behaviors.Add(new ReplyFaultBehavior());
 			Channel = ChannelFactory.CreateChannel();
 			Initialize();
 		}
@@ -64,6 +65,7 @@ namespace BrimeRia.Infra.Communication.Client
 		public ObjectClient(string endpointConfigurationName, EndpointAddress address)
 		{
 			ChannelFactory = new ChannelFactory<TServiceContract>(endpointConfigurationName, address);
+			ChannelFactory.Endpoint.Behaviors.Add(new ReplyFaultBehavior());
 			Channel = ChannelFactory.CreateChannel();
 			Initialize();
 		}
@@ -148,7 +150,7 @@ namespace BrimeRia.Infra.Communication.Client
 					{
 						// A fault reported in a header, rather than as a SOAP fault, becomes a
 						// FaultNttException, and the result is still passed along.
-						FaultNtt fault = Global.GetFault(OperationContext.Current);
+						FaultNtt fault = Global.GetFault(OperationContext.Current) ?? tempState.Fault;
 						if (fault != null)
 							ex = new FaultNttException(fault);
 					}
@@ -257,6 +259,7 @@ namespace BrimeRia.Infra.Communication.Client
 				if (!HandlesFaults)
 				{
 					SetHeaders(methodName);
+					OperationContext.Current.OutgoingMessageProperties[ReplyFaultBehavior.PropertyName] = parameterArray[parameterArray.Length - 1];
 				}
 				
 				// Recent-entity headers go only on the first call after AddToRecent is set, and
@@ -322,6 +325,7 @@ namespace BrimeRia.Infra.Communication.Client
 					if (!factories.ContainsKey(configurationName))
 					{
 						var cf = new ChannelFactory<TServiceContract>(configurationName);
+						cf.Endpoint.Behaviors.Add(new ReplyFaultBehavior());
 						factories.Add(configurationName, cf);
 						return cf;
 					}
@@ -336,7 +340,7 @@ namespace BrimeRia.Infra.Communication.Client
 
 		#region Classes
 
-		class ObjectClientState
+		class ObjectClientState : ReplyFault
 		{
 			public EventHandler<ClientEventArgs> Callback { get; set; }
 			public string MethodName { get; set; }

@@ -1,0 +1,100 @@
+extern alias gateway;
+using System;
+using System.IO;
+using Backend.Tests.Synchronization;
+using Jallavex.Synchronization.Service;
+using Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common;
+using Jallavex.Synchronization.Service.WCF.Services;
+using Xunit;
+using static Backend.Tests.Synchronization.EngineFixture;
+using Files = Jallavex.Synchronization.Service.SyncFilesList.JallavexSyncFilesListManager;
+using StorageInfo = gateway::Jallavex.Synchronization.Service.Utilities.StorageAccessInfo;
+
+namespace Backend.Tests.Storage
+{
+    /// <summary>The engine's transfers with the gateway stand-in serving S3 (its repository is the bucket).</summary>
+    [Collection("Engine")]
+    public class StorageTests : IDisposable
+    {
+        private readonly EngineFixture engine;
+
+        public StorageTests(EngineFixture engine)
+        {
+            this.engine = engine;
+            engine.Syncing();
+        }
+
+        public void Dispose()
+        {
+            InternalCommunicationService.WaitForIdealState();
+            Use("LOCAL");
+        }
+
+        private void Use(string type)
+        {
+            Environment.SetEnvironmentVariable("JALLAVEX_S3_ROOT", engine.Root);
+            engine.Host.Settings.Storage = new StorageInfo { StorageType = type, AWSAppBucket = "repository", AWSTempFolder = "upload-temp", AWSMainStorageFolderKey = "" };
+        }
+
+        private string Bucket(string key)
+        {
+            return Path.Combine(engine.Root, "repository", key);
+        }
+
+        [Fact]
+        public void SyncNowDownloadsThroughS3()
+        {
+            Use("AWS");
+            Write(engine.RepositoryPath("s3-down.txt"), "from the bucket");
+            string local = Path.Combine(engine.SyncFolder, "s3-down.txt");
+            File.Delete(local);
+
+            InternalCommunicationService.SyncNow();
+
+            WaitFor(() => File.Exists(local) && Files.Current[Files.HandlerTypes.Jallavex, IdOf("s3-down.txt").ToString()] != null);
+            Assert.Equal("from the bucket", File.ReadAllText(local));
+            Assert.Equal("1/s3-down.txt", AgentSessionContext.Current.GetDocumentInformation(IdOf("s3-down.txt"), "").StoragePath);
+        }
+
+        [Fact]
+        public void ANewLocalFileGoesUpThroughTheTempFolder()
+        {
+            Use("AWS");
+
+            Write(Path.Combine(engine.SyncFolder, "Projects", "s3-up.txt"), "to the bucket");
+
+            WaitFor(() => Files.Current[Files.HandlerTypes.Jallavex, IdOf("Projects/s3-up.txt").ToString()] != null);
+            Assert.Equal("to the bucket", File.ReadAllText(engine.RepositoryPath("Projects/s3-up.txt")));
+            Assert.Empty(Directory.GetFiles(Bucket("upload-temp")));
+        }
+
+        [Fact]
+        public void CopyAndTempFolderUseTheBucket()
+        {
+            Use("AWS");
+            Write(engine.RepositoryPath("Projects/s3-copy.txt"), "copied");
+
+            Assert.Equal("upload-temp", JallavexFile.GetTempFolder(null));
+            Assert.True(JallavexFile.Copy(null, "1/Projects/s3-copy.txt", "copies/s3-copy.txt"));
+            Assert.Equal("copied", File.ReadAllText(Bucket("copies/s3-copy.txt")));
+            Assert.Throws<IOException>(() => JallavexFile.Copy(null, "1/missing.txt", "copies/missing.txt"));
+        }
+
+        [Fact]
+        public void LocalStorageUsesFilesAndAnUnknownTypeIsRefused()
+        {
+            string source = Path.Combine(engine.Root, "local", "a.txt"), copy = Path.Combine(engine.Root, "local", "new", "b.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(source));
+
+            new JallavexFile("text", null).SaveAs(source);
+            using (var reader = new StreamReader(JallavexFile.FileStream(null, source, null, "a.txt")))
+                Assert.Equal("text", reader.ReadToEnd());
+            Assert.True(JallavexFile.Copy(null, source, copy));
+            Assert.Equal("text", File.ReadAllText(copy));
+            Assert.Equal(copy + "_1", JallavexFile.getAvailablePath(copy));
+
+            Use("OTHER");
+            Assert.Throws<InvalidOperationException>(() => JallavexFile.GetTempFolder(null));
+        }
+    }
+}
