@@ -121,6 +121,7 @@ namespace Backend.Tests.Synchronization
 
             Write(engine.RepositoryPath("Team/t.txt"), "in a second shared folder");
             WaitFor(() => Entry("Team/t.txt") != null);
+            Assert.True(InternalCommunicationService.WaitForIdealState());
             Directory.Delete(engine.RepositoryPath("Team"), true);
             WaitFor(() => Entry("Team/t.txt") == null);
         }
