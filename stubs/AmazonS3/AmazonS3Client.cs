@@ -53,10 +53,19 @@ namespace Amazon.S3
 		/// <summary>The SDK would take credentials from its configuration; here there are none to take.</summary>
 		public AmazonS3Client()
 		{
-			var configured = Environment.GetEnvironmentVariable(RootVariable);
-			root = Path.GetFullPath(string.IsNullOrEmpty(configured)
-				? Path.Combine(Path.GetTempPath(), "jallavex-s3")
-				: configured);
+			root = Root;
+		}
+
+		/// <summary>The folder that holds the buckets, read from RootVariable on each use.</summary>
+		public static string Root
+		{
+			get
+			{
+				var configured = Environment.GetEnvironmentVariable(RootVariable);
+				return Path.GetFullPath(string.IsNullOrEmpty(configured)
+					? Path.Combine(Path.GetTempPath(), "jallavex-s3")
+					: configured);
+			}
 		}
 
 		/// <summary>The keys are accepted and not checked.</summary>

@@ -94,9 +94,7 @@ public class Repository
 
     public string Key(string file)
     {
-        var s3Root = Environment.GetEnvironmentVariable(AmazonS3Client.RootVariable);
-        var bucket = Path.GetFullPath(Path.Combine(string.IsNullOrEmpty(s3Root) ? Path.Combine(Path.GetTempPath(), "jallavex-s3") : s3Root,
-            Storage.AWSAppBucket ?? "")) + Sep;
+        var bucket = Path.GetFullPath(Path.Combine(AmazonS3Client.Root, Storage.AWSAppBucket ?? "")) + Sep;
         if (!file.StartsWith(bucket, StringComparison.Ordinal))
             throw new InvalidOperationException("With AWS storage the repository must lie in the bucket's folder " + bucket);
         return file.Substring(bucket.Length).Replace(Sep, '/');

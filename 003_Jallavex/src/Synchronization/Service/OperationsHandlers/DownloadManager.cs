@@ -3,7 +3,6 @@ using System.IO;
 using Jallavex.Synchronization.Service.EventsHandling;
 using Jallavex.Synchronization.Service.Settings;
 using Jallavex.Synchronization.Service.SyncFilesList;
-using Jallavex.Synchronization.Service.Utilities;
 using Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common;
 
 namespace Jallavex.Synchronization.Service.OperationsHandlers
@@ -47,15 +46,7 @@ namespace Jallavex.Synchronization.Service.OperationsHandlers
                     source.CopyTo(target);
                 File.SetLastWriteTimeUtc(path, fileInfo.RemoteModficationDate);
 
-                JallavexSyncFilesListManager.AddOrUpdate(new jallavex_sync_filesItem
-                {
-                    kid = fileInfo.BaseDocumentId.ToString(),
-                    pth = path,
-                    ts = fileInfo.RemoteModficationDate.Ticks.ToString(),
-                    fid = fileInfo.SharedFolderId.ToString(),
-                    ext = fileInfo.ExternalToken,
-                    wid = WinAPIFileIdentification.GetUniqueFileId(path).ToString()
-                });
+                JallavexSyncFilesListManager.Record(fileInfo, path);
             }
             catch (Exception ex)
             {

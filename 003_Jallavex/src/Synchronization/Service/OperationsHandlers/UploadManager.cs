@@ -3,7 +3,6 @@ using System.IO;
 using Jallavex.Synchronization.Service.EventsHandling;
 using Jallavex.Synchronization.Service.Settings;
 using Jallavex.Synchronization.Service.SyncFilesList;
-using Jallavex.Synchronization.Service.Utilities;
 using Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common;
 
 namespace Jallavex.Synchronization.Service.OperationsHandlers
@@ -53,15 +52,7 @@ namespace Jallavex.Synchronization.Service.OperationsHandlers
                     : AgentSessionContext.Current.FillValues(GatewayKeys.UploadVersion, tempPath, entry.kid, entry.ext);
                 var document = AgentSessionContext.ToFileInformation(values);
 
-                JallavexSyncFilesListManager.AddOrUpdate(new jallavex_sync_filesItem
-                {
-                    kid = document.BaseDocumentId.ToString(),
-                    pth = path,
-                    ts = document.RemoteModficationDate.Ticks.ToString(),
-                    fid = document.SharedFolderId.ToString(),
-                    ext = document.ExternalToken,
-                    wid = WinAPIFileIdentification.GetUniqueFileId(path).ToString()
-                });
+                JallavexSyncFilesListManager.Record(document, path);
             }
             catch (Exception ex)
             {

@@ -86,6 +86,23 @@ namespace Jallavex.Synchronization.Service.SyncFilesList
                 && !string.Equals(item.pth, entry.pth, StringComparison.OrdinalIgnoreCase)).Concat(new[] { entry }));
         }
 
+        /// <summary>
+        /// Records a document synced at path: the version's remote modification ticks and the
+        /// local file id.
+        /// </summary>
+        internal static void Record(FileInformation document, string path)
+        {
+            AddOrUpdate(new jallavex_sync_filesItem
+            {
+                kid = document.BaseDocumentId.ToString(),
+                pth = path,
+                ts = document.RemoteModficationDate.Ticks.ToString(),
+                fid = document.SharedFolderId.ToString(),
+                ext = document.ExternalToken,
+                wid = WinAPIFileIdentification.GetUniqueFileId(path).ToString()
+            });
+        }
+
         public static void Remove(jallavex_sync_filesItem entry)
         {
             Change(items => items.Where(item => item != entry));
