@@ -22,7 +22,7 @@ public class GatewayHost : IDisposable
     public GatewayHost(GatewaySettings settings)
     {
         Settings = settings;
-        Repository = new Repository(settings.RepositoryFolder, () => settings.Storage);
+        Repository = new Repository(settings);
         Service = new JallavexSyncServiceStub(settings, Repository);
     }
 

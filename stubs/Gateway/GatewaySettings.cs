@@ -15,6 +15,14 @@ public class GatewaySettings
     // "name:password" entries.
     public List<string> Users { get; set; } = new();
     public Dictionary<long, string> Organizations { get; set; } = new();
+    // Shared folder name -> its owner; a folder not named here is owned by the session's user.
+    public Dictionary<string, string> FolderOwners { get; set; } = new();
+    // Shared folder names.
+    public List<string> VaultFolders { get; set; } = new();
+    public List<string> NoUploadFolders { get; set; } = new();
+    // Document paths relative to the tenant folder, with '/'.
+    public List<string> FrozenDocuments { get; set; } = new();
+    public List<string> NoDownloadDocuments { get; set; } = new();
     public StorageAccessInfo Storage { get; set; } = new() { StorageType = "LOCAL" };
     public string SynchronizationServiceVersion { get; set; } = "1.0.0.0";
     public string SynchronizationDesktopVersion { get; set; } = "1.0.0.0";
@@ -29,11 +37,14 @@ public class GatewaySettings
         s.ListenerAddress = get("JallavexListener", s.ListenerAddress);
         s.RepositoryFolder = Path.GetFullPath(Path.Combine(baseFolder, get("Repository", "repository")));
         s.Users = List(a["Users"]).ToList();
-        foreach (var o in List(a["Organizations"]))
-        {
-            var i = o.IndexOf('=');
-            s.Organizations[long.Parse(o.Substring(0, i).Trim(), CultureInfo.InvariantCulture)] = o.Substring(i + 1).Trim();
-        }
+        foreach (var (key, value) in Pairs(a["Organizations"]))
+            s.Organizations[long.Parse(key, CultureInfo.InvariantCulture)] = value;
+        foreach (var (key, value) in Pairs(a["FolderOwners"]))
+            s.FolderOwners[key] = value;
+        s.VaultFolders = List(a["VaultFolders"]).ToList();
+        s.NoUploadFolders = List(a["NoUploadFolders"]).ToList();
+        s.FrozenDocuments = List(a["FrozenDocuments"]).ToList();
+        s.NoDownloadDocuments = List(a["NoDownloadDocuments"]).ToList();
         foreach (var p in typeof(StorageAccessInfo).GetProperties()) // keys: the property names
             p.SetValue(s.Storage, get(p.Name, p.Name == nameof(StorageAccessInfo.StorageType) ? "LOCAL" : ""));
         s.SynchronizationServiceVersion = get(nameof(SynchronizationServiceVersion), s.SynchronizationServiceVersion);
@@ -44,4 +55,8 @@ public class GatewaySettings
 
     static IEnumerable<string> List(string value) =>
         (value ?? "").Split(';').Select(x => x.Trim()).Where(x => x.Length > 0);
+
+    // "key=value" entries.
+    static IEnumerable<(string, string)> Pairs(string value) =>
+        List(value).Select(x => (x.Substring(0, x.IndexOf('=')).Trim(), x.Substring(x.IndexOf('=') + 1).Trim()));
 }

@@ -14,13 +14,13 @@ public class Repository
     public const string DocumentFamilyCode = "DOCUMENT";
     static readonly char Sep = Path.DirectorySeparatorChar;
     readonly ConcurrentDictionary<Guid, (long tenant, string rel)> events = new();
-    readonly Func<StorageAccessInfo> storage;
+    readonly GatewaySettings settings;
 
-    // storage is asked on each use, so the settings' storage can be switched while the host runs.
-    public Repository(string root, Func<StorageAccessInfo> storage) { Root = Path.GetFullPath(root); this.storage = storage; }
+    // The settings are read on each use, so storage and permissions can be switched while the host runs.
+    public Repository(GatewaySettings settings) { Root = Path.GetFullPath(settings.RepositoryFolder); this.settings = settings; }
 
     public string Root { get; }
-    public StorageAccessInfo Storage => storage();
+    public StorageAccessInfo Storage => settings.Storage;
 
     // Stable ids: folders and documents alike, from tenant and path, so deleted paths have theirs too.
     public static Guid IdOf(long tenantId, string rel) => Hash(tenantId + "/" + rel.Replace(Sep, '/').Trim('/'));
@@ -47,18 +47,19 @@ public class Repository
             [Folders.Base.ObjectId] = IdOf(t, name).ToString(),
             [Folders.Base.FolderName] = name,
             [Assets.Base.DirectoryPath] = name,
-            [Folders.Base.Owner] = owner.ToLowerInvariant(),
-            [Folders.Base.IsVault] = "False",
-            [AssetAccessLink.AllowUpload] = "True",
+            [Folders.Base.Owner] = (settings.FolderOwners.TryGetValue(name, out var o) ? o : owner).ToLowerInvariant(),
+            [Folders.Base.IsVault] = settings.VaultFolders.Contains(name).ToString(),
+            [AssetAccessLink.AllowUpload] = (!settings.NoUploadFolders.Contains(name)).ToString(),
             [GatewayKeys.FamilyCode] = GatewayKeys.FolderFamilyCode,
         };
     }
 
     public Dictionary<string, string> DocumentInfo(long t, string file)
     {
-        var segments = Relative(t, file).Split('/');
+        var rel = Relative(t, file);
+        var segments = rel.Split('/');
         var own = segments.Length == 1;
-        var id = IdOf(t, Relative(t, file));
+        var id = IdOf(t, rel);
         var ticks = File.GetLastWriteTimeUtc(file).Ticks.ToString();
         return new Dictionary<string, string>
         {
@@ -69,8 +70,8 @@ public class Repository
             [Assets.Base.DirectoryPath] = own ? "" : string.Join(Sep.ToString(), segments, 0, segments.Length - 1),
             [Assets.Base.FilePath] = StorageReference(t, file),
             [Assets.Base.ModificationDate] = ticks,
-            [Assets.Base.IsAssetFrozen] = "False",
-            [AssetAccessLink.AllowDownload] = "True",
+            [Assets.Base.IsAssetFrozen] = settings.FrozenDocuments.Contains(rel).ToString(),
+            [AssetAccessLink.AllowDownload] = (!settings.NoDownloadDocuments.Contains(rel)).ToString(),
             [AssetAccessLink.AllowUpdateVersions] = "True",
             [Assets.Base.AttachedFolderID] = (own ? Guid.Empty : IdOf(t, segments[0])).ToString(),
             [GatewayKeys.ExternalToken] = "",

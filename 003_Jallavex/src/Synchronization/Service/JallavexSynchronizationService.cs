@@ -90,11 +90,16 @@ namespace Jallavex.Synchronization.Service
                 Directory.CreateDirectory(folder);
                 instance.watcher?.Dispose();
                 instance.watcher = new FileSystemWatcher(folder) { IncludeSubdirectories = true };
-                FileSystemEventHandler enqueue = (sender, e) => EventsManager.Enqueue(e);
+                // desktop.ini is the engine's own folder icon (FolderIcon), never a document.
+                FileSystemEventHandler enqueue = (sender, e) =>
+                {
+                    if (!Path.GetFileName(e.FullPath).Equals("desktop.ini", StringComparison.OrdinalIgnoreCase))
+                        EventsManager.Enqueue(e);
+                };
                 instance.watcher.Created += enqueue;
                 instance.watcher.Changed += enqueue;
                 instance.watcher.Deleted += enqueue;
-                instance.watcher.Renamed += (sender, e) => EventsManager.Enqueue(e);
+                instance.watcher.Renamed += (sender, e) => enqueue(sender, e);
                 instance.watcher.EnableRaisingEvents = true;
 
                 AgentSessionContext.Current.CheckUpgrade();
