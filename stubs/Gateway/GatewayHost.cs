@@ -9,7 +9,7 @@ namespace Jallavex.Gateway.Stub;
 // Stop then Start works; the service object, and so its tokens, stays the same.
 public class GatewayHost : IDisposable
 {
-    const string Folder = GatewayKeys.FolderFamilyCode, Modified = "MODIFIED", FileVersion = "SYNC_FILE_VERSION";
+    const string Folder = Repository.FolderFamilyCode, Modified = "MODIFIED", FileVersion = "SYNC_FILE_VERSION";
     static readonly Regex PartFile = new(@"^\..+\.[0-9a-f]{32}\.part$");
     readonly object gate = new();
     readonly Dictionary<string, (DateTime at, bool created)> pending = new();

@@ -11,7 +11,7 @@ namespace Jallavex.Gateway.Stub;
 // each top-level file one of the user's own documents. "rel" paths are tenant-relative with '/'.
 public class Repository
 {
-    public const string DocumentFamilyCode = "DOCUMENT";
+    public const string DocumentFamilyCode = "DOCUMENT", FolderFamilyCode = "FOLDER";
     static readonly char Sep = Path.DirectorySeparatorChar;
     readonly ConcurrentDictionary<Guid, (long tenant, string rel)> events = new();
     readonly GatewaySettings settings;
@@ -50,7 +50,7 @@ public class Repository
             [Folders.Base.Owner] = (settings.FolderOwners.TryGetValue(name, out var o) ? o : owner).ToLowerInvariant(),
             [Folders.Base.IsVault] = settings.VaultFolders.Contains(name).ToString(),
             [AssetAccessLink.AllowUpload] = (!settings.NoUploadFolders.Contains(name)).ToString(),
-            [GatewayKeys.FamilyCode] = GatewayKeys.FolderFamilyCode,
+            [GatewayKeys.FamilyCode] = FolderFamilyCode,
         };
     }
 

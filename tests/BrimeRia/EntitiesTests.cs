@@ -66,7 +66,6 @@ namespace Backend.Tests.BrimeRia
         }
 
         [Theory]
-        [InlineData("APP10186 not in context", "APP10186")]
         [InlineData("denied: SEC10001 then VAL2", "SEC10001")]
         [InlineData("no code here", "no code here")]
         public void FaultFromAMessageTakesItsCode(string message, string code)

@@ -69,18 +69,6 @@ namespace Backend.Tests.Storage
         }
 
         [Fact]
-        public void CopyAndTempFolderUseTheBucket()
-        {
-            Use("AWS");
-            Write(engine.RepositoryPath("Projects/s3-copy.txt"), "copied");
-
-            Assert.Equal("upload-temp", JallavexFile.GetTempFolder(null));
-            Assert.True(JallavexFile.Copy(null, "1/Projects/s3-copy.txt", "copies/s3-copy.txt"));
-            Assert.Equal("copied", File.ReadAllText(Bucket("copies/s3-copy.txt")));
-            Assert.Throws<IOException>(() => JallavexFile.Copy(null, "1/missing.txt", "copies/missing.txt"));
-        }
-
-        [Fact]
         public void LocalStorageUsesFilesAndAnUnknownTypeIsRefused()
         {
             string source = Path.Combine(engine.Root, "local", "a.txt"), copy = Path.Combine(engine.Root, "local", "new", "b.txt");

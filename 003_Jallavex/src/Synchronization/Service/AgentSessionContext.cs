@@ -230,7 +230,6 @@ namespace Jallavex.Synchronization.Service
                 BaseDocumentId = ToGuid(Value(values, Folders.Base.ObjectId)),
                 FileName = Value(values, Assets.Base.AssetName),
                 FileExtension = Value(values, VersionColumns.CurrentVersionExtension),
-                VersionId = ToGuid(Value(values, VersionColumns.CurrentVersionId)),
                 FolderPath = Value(values, Assets.Base.DirectoryPath),
                 StoragePath = Value(values, Assets.Base.FilePath),
                 RemoteModficationDate = new DateTime(ToTicks(Value(values, Assets.Base.ModificationDate)), DateTimeKind.Utc),

@@ -556,10 +556,6 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         }
 
         /// <summary>
-        /// With folderPath true the argument is the folder itself; otherwise its parent directory
-        /// is used. The lock keeps this from interleaving with a dispatch pass.
-        /// </summary>
-        /// <summary>
         /// True while no event waits in a queue and no path is being downloaded or uploaded.
         /// </summary>
         internal static bool IsIdle
@@ -567,6 +563,10 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             get { return Current.eventsQueue.Count == 0 && Current.pendingEventsQueue.Count == 0 && Current.pendingFolders.Count == 0 && Current.downloading.Count == 0 && Current.uploading.Count == 0; }
         }
 
+        /// <summary>
+        /// With folderPath true the argument is the folder itself; otherwise its parent directory
+        /// is used. The lock keeps this from interleaving with a dispatch pass.
+        /// </summary>
         internal static void UnsetPendingFoldersByFilePath(string filePath, bool folderPath = false)
         {
             lock (EventsManager.Current.pendingFoldersToIgnore)

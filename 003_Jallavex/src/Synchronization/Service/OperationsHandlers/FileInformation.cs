@@ -23,7 +23,6 @@ namespace Jallavex.Synchronization.Service.OperationsHandlers
         public bool IsDuplicate { get; set; }
         public string ExternalToken { get; set; }
         public string StoragePath { get; set; }
-        public Guid VersionId { get; set; }
     }
 
     public class FolderInformation

@@ -13,6 +13,5 @@ namespace Jallavex.Synchronization.Service.OperationsHandlers
         public const string Error = "ERROR";
         public const string ExternalToken = "EXTERNAL_TOKEN";
         public const string FamilyCode = "FAMILY_CODE";
-        public const string FolderFamilyCode = "FOLDER";
     }
 }
