@@ -7,7 +7,6 @@ using Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common;
 using Jallavex.Synchronization.Service.WCF.Services;
 using Xunit;
 using static Backend.Tests.Synchronization.EngineFixture;
-using Files = Jallavex.Synchronization.Service.SyncFilesList.JallavexSyncFilesListManager;
 using StorageInfo = gateway::Jallavex.Synchronization.Service.Utilities.StorageAccessInfo;
 
 namespace Backend.Tests.Storage
@@ -51,7 +50,7 @@ namespace Backend.Tests.Storage
 
             InternalCommunicationService.SyncNow();
 
-            WaitFor(() => File.Exists(local) && Files.Current[Files.HandlerTypes.Jallavex, IdOf("s3-down.txt").ToString()] != null);
+            WaitFor(() => File.Exists(local) && Entry("s3-down.txt") != null);
             Assert.Equal("from the bucket", File.ReadAllText(local));
             Assert.Equal("1/s3-down.txt", AgentSessionContext.Current.GetDocumentInformation(IdOf("s3-down.txt"), "").StoragePath);
         }
@@ -63,7 +62,7 @@ namespace Backend.Tests.Storage
 
             Write(Path.Combine(engine.SyncFolder, "Projects", "s3-up.txt"), "to the bucket");
 
-            WaitFor(() => Files.Current[Files.HandlerTypes.Jallavex, IdOf("Projects/s3-up.txt").ToString()] != null);
+            WaitFor(() => Entry("Projects/s3-up.txt") != null);
             Assert.Equal("to the bucket", File.ReadAllText(engine.RepositoryPath("Projects/s3-up.txt")));
             Assert.Empty(Directory.GetFiles(Bucket("upload-temp")));
         }

@@ -7,6 +7,7 @@ using System.Threading;
 using gateway::Jallavex.Gateway.Stub;
 using Jallavex.Synchronization.Service;
 using Jallavex.Synchronization.Service.Settings;
+using Jallavex.Synchronization.Service.SyncFilesList;
 using Jallavex.Synchronization.Service.WCF.Services;
 using Xunit;
 
@@ -57,6 +58,12 @@ namespace Backend.Tests.Synchronization
         public static Guid IdOf(string relative)
         {
             return Repository.IdOf(Tenant, relative);
+        }
+
+        /// <summary>The files-index entry of the repository document at relative, or null.</summary>
+        public static jallavex_sync_filesItem Entry(string relative)
+        {
+            return JallavexSyncFilesListManager.Current[JallavexSyncFilesListManager.HandlerTypes.Jallavex, IdOf(relative).ToString()];
         }
 
         public static void Write(string path, string content)

@@ -2,7 +2,6 @@ using System.IO;
 using Jallavex.Synchronization.Service.WCF.Services;
 using Xunit;
 using static Backend.Tests.Synchronization.EngineFixture;
-using Files = Jallavex.Synchronization.Service.SyncFilesList.JallavexSyncFilesListManager;
 
 namespace Backend.Tests.Synchronization
 {
@@ -26,12 +25,6 @@ namespace Backend.Tests.Synchronization
             return Path.Combine(engine.SyncFolder, relative);
         }
 
-        private static string IndexedPath(string relative)
-        {
-            var entry = Files.Current[Files.HandlerTypes.Jallavex, IdOf(relative).ToString()];
-            return entry == null ? null : entry.pth;
-        }
-
         [Fact]
         public void AFolderOfAnotherOwnerIsSyncedUnderTheOwnersNameBothWays()
         {
@@ -39,7 +32,7 @@ namespace Backend.Tests.Synchronization
             string local = Local(Path.Combine("Theirs (owner1)", "Sub", "t.txt"));
 
             Write(engine.RepositoryPath("Theirs/Sub/t.txt"), "owned by owner1");
-            WaitFor(() => File.Exists(local) && IndexedPath("Theirs/Sub/t.txt") == local);
+            WaitFor(() => File.Exists(local) && Entry("Theirs/Sub/t.txt")?.pth == local);
             Assert.True(InternalCommunicationService.WaitForIdealState());
             Write(Local(Path.Combine("Theirs (owner1)", "mine.txt")), "added by user1");
             WaitFor(() => File.Exists(engine.RepositoryPath("Theirs/mine.txt")));
@@ -87,7 +80,7 @@ namespace Backend.Tests.Synchronization
             Assert.False(File.Exists(engine.RepositoryPath("Locked/new.txt")));
             Assert.Equal("frozen", File.ReadAllText(engine.RepositoryPath("Projects/frozen.txt")));
             Assert.False(File.Exists(Local(Path.Combine("Projects", "hidden.txt"))));
-            Assert.Null(IndexedPath("Projects/hidden.txt"));
+            Assert.Null(Entry("Projects/hidden.txt"));
         }
     }
 }

@@ -23,11 +23,6 @@ namespace Backend.Tests.Synchronization
             this.engine = engine;
         }
 
-        private static jallavex_sync_filesItem Entry(string relative)
-        {
-            return Files.Current[Files.HandlerTypes.Jallavex, IdOf(relative).ToString()];
-        }
-
         [Fact]
         public void LogInReturnsTheOrganizationsAndSetOrganizationStoresTheSession()
         {
