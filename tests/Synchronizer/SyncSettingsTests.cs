@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Backend.Tests.Synchronization;
+using Jallavex.Synchronization.Service.Settings;
 using Jallavex.Synchronization.Service.WCF.Services;
 using Jallavex.Synchronizer;
 using Xunit;
@@ -37,15 +39,35 @@ namespace Backend.Tests.Synchronizer
                 window.user.Text = "user1";
                 window.password.Text = "wrong";
                 window.logIn.PerformClick();
+                Answered(window.logIn);
                 Assert.Empty(window.organizations.Items);
                 Assert.StartsWith("Login refused", window.message.Text);
 
                 window.password.Text = "pass1";
                 window.logIn.PerformClick();
+                Answered(window.logIn);
                 var names = window.organizations.Items.Cast<KeyValuePair<long, string>>().Select(o => o.Value);
                 Assert.Equal(new[] { "Organization One", "Organization Two" }, names.OrderBy(n => n));
+
+                // The fixture's login saved the same organization: only the pick can save it again.
+                SettingsManager.Current[SettingKeys.Organization] = "";
+                window.organizations.SelectedIndex = names.ToList().IndexOf("Organization One");
+                window.PickOrganization();
+                Answered(window.organizations);
+                Assert.Equal("Organization set: Organization One.", window.message.Text);
+                Assert.Equal("Organization One", InternalCommunicationService.GetCurrentSettings().Organization);
                 window.Close();
             }
+        }
+
+        /// <summary>Pumps the window's messages until the engine call behind control has answered.</summary>
+        private static void Answered(Control control)
+        {
+            EngineFixture.WaitFor(() =>
+            {
+                Application.DoEvents();
+                return control.Enabled;
+            });
         }
     }
 }

@@ -76,27 +76,28 @@ namespace Jallavex.Synchronizer
 
         internal void LogIn()
         {
-            var found = client.SetUserCredentials(user.Text, password.Text);
-            organizations.Items.Clear();
-            if (found == null)
-            {
-                Say("Login refused: wrong user name or password, or the gateway did not answer.", true);
-                return;
-            }
-            foreach (var organization in found)
-                organizations.Items.Add(organization);
-            Say(found.Count == 0 ? "Logged in, but the user has no organization." : "Logged in: pick an organization.", found.Count == 0);
+            string name = user.Text, secret = password.Text;
+            IDictionary<long, string> found = null;
+            Run(logIn, "Logging in...", () => found = client.SetUserCredentials(name, secret), "Logged in: pick an organization.",
+                () => found == null ? "Login refused: wrong user name or password, or the gateway did not answer."
+                    : found.Count == 0 ? "Logged in, but the user has no organization." : null,
+                () =>
+                {
+                    organizations.Items.Clear();
+                    foreach (var organization in found ?? new Dictionary<long, string>())
+                        organizations.Items.Add(organization);
+                });
         }
 
-        private void PickOrganization()
+        internal void PickOrganization()
         {
             var picked = (KeyValuePair<long, string>)organizations.SelectedItem;
             if (picked.Key < 0)
                 return;
-            client.SetOrganization(picked.Key, picked.Value);
             // SetOrganization reports nothing: the saved settings tell whether it took.
-            bool set = client.GetCurrentSettings().Organization == picked.Value;
-            Say(set ? "Organization set: " + picked.Value + "." : "The organization was not set (see the event log).", !set);
+            Run(organizations, "Setting the organization...", () => client.SetOrganization(picked.Key, picked.Value),
+                "Organization set: " + picked.Value + ".",
+                () => client.GetCurrentSettings().Organization == picked.Value ? null : "The organization was not set (see the event log).");
         }
 
         private void Browse()
@@ -131,12 +132,12 @@ namespace Jallavex.Synchronizer
         }
 
         /// <summary>
-        /// Runs a call that syncs off the UI thread, with its button disabled until it returns;
-        /// failure, asked afterwards, names what did not happen or is null.
+        /// Runs a call to the engine off the UI thread, with its control disabled until it returns;
+        /// failure, asked afterwards, names what did not happen or is null, and done then runs on the UI thread.
         /// </summary>
-        private void Run(Button button, string busy, Action work, string success, Func<string> failure)
+        private void Run(Control control, string busy, Action work, string success, Func<string> failure, Action done = null)
         {
-            button.Enabled = false;
+            control.Enabled = false;
             Say(busy);
             Task.Run(() =>
             {
@@ -146,7 +147,8 @@ namespace Jallavex.Synchronizer
                 {
                     BeginInvoke((Action)(() =>
                     {
-                        button.Enabled = true;
+                        control.Enabled = true;
+                        done?.Invoke();
                         Say(failed ?? success, failed != null);
                         RefreshStatus();
                     }));
