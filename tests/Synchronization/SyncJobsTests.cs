@@ -43,7 +43,8 @@ namespace Backend.Tests.Synchronization
 
             InternalCommunicationService.SetSyncFolder(engine.SyncFolder);
 
-            Assert.Equal(ServiceStatus.InitalizationEnabled, AgentSessionContext.Current.Status);
+            // The 5 s ping may already have turned the started session Online.
+            Assert.Contains(AgentSessionContext.Current.Status, new[] { ServiceStatus.InitalizationEnabled, ServiceStatus.Online });
             Assert.Equal(engine.SyncFolder, Registry.GetValue(SettingsRegKeys.RegKeySyncFolder, SettingsRegKeys.RegSyncFolder, null));
             Assert.Contains("[.ShellClassInfo]", File.ReadAllText(Path.Combine(engine.SyncFolder, "desktop.ini")));
             Assert.Null(Files.Current[Files.HandlerTypes.Windows, "/stale"]);
