@@ -1,6 +1,8 @@
 extern alias gateway;
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using Backend.Tests.Synchronization;
 using Jallavex.Synchronization.Service;
 using Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common;
@@ -53,6 +55,13 @@ namespace Backend.Tests.Storage
             WaitFor(() => File.Exists(local) && Entry("s3-down.txt") != null);
             Assert.Equal("from the bucket", File.ReadAllText(local));
             Assert.Equal("1/s3-down.txt", AgentSessionContext.Current.GetDocumentInformation(IdOf("s3-down.txt"), "").StoragePath);
+
+            // A stream closed before its end releases its S3 client and response all the same.
+            Assert.True(InternalCommunicationService.WaitForIdealState());
+            using (var stream = JallavexFile.FileStream(null, "1/s3-down.txt", null, "s3-down.txt"))
+                Assert.Equal('f', stream.ReadByte());
+            var reads = (IDictionary)typeof(JallavexFile).GetField("ReadInstances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(0, reads.Count);
         }
 
         [Fact]
@@ -65,6 +74,8 @@ namespace Backend.Tests.Storage
             WaitFor(() => Entry("Projects/s3-up.txt") != null);
             Assert.Equal("to the bucket", File.ReadAllText(engine.RepositoryPath("Projects/s3-up.txt")));
             Assert.Empty(Directory.GetFiles(Bucket("upload-temp")));
+            // A key that S3 refuses (an object's key as its folder) fails the save.
+            Assert.Throws<IOException>(() => new JallavexFile("refused", null).SaveAs("1/own1.txt/refused.txt"));
         }
 
         [Fact]

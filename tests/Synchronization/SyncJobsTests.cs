@@ -123,6 +123,21 @@ namespace Backend.Tests.Synchronization
         }
 
         [Fact]
+        public void DocumentsThatDifferOnlyInTheirExtensionKeepTheirNames()
+        {
+            engine.Syncing();
+            string staging = Path.Combine(engine.Root, "Pair");
+            Write(Path.Combine(staging, "same.txt"), "text");
+            Write(Path.Combine(staging, "same.md"), "markdown");
+
+            Directory.Move(staging, engine.RepositoryPath("Pair"));
+
+            WaitFor(() => Entry("Pair/same.txt") != null && Entry("Pair/same.md") != null);
+            foreach (var name in new[] { "same.txt", "same.md" })
+                Assert.Equal(Path.Combine(engine.SyncFolder, "Pair", name), Entry("Pair/" + name).pth);
+        }
+
+        [Fact]
         public void ADocumentTheGatewayNoLongerKnowsLeavesTheIndex()
         {
             engine.Syncing();

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Jallavex.Sync.Shared.DataContracts;
 using Jallavex.Synchronization.Service;
 using Jallavex.Synchronization.Service.EventsHandling;
+using Jallavex.Synchronization.Service.JallavexListener;
 using Jallavex.Synchronization.Service.OperationsHandlers;
 using Jallavex.Synchronization.Service.SyncFilesList;
 using Jallavex.Synchronizer.Service.SyncFoldersList;
@@ -86,6 +88,38 @@ namespace Backend.Tests.Synchronization
         }
 
         [Fact]
+        public void AnIndexedDocumentThatMovedIsDownloadedToItsNewPlace()
+        {
+            // Indexed under another root, then in another shared folder and directory; no local
+            // file takes the new name.
+            foreach (var old in new[] { Path.Combine(engine.Root, "old-root", "moved.txt"), Local(Path.Combine("Old", "moved.txt")) })
+            {
+                Write(old, "synced");
+                var document = new FileInformation { BaseDocumentId = Guid.NewGuid(), FileName = "moved", FileExtension = ".txt", FolderPath = Local(""), SharedFolderId = Guid.NewGuid(), AllowDownload = true };
+                Files.AddOrUpdate(new jallavex_sync_filesItem { kid = document.BaseDocumentId.ToString(), pth = old, ts = "1000", fid = Guid.NewGuid().ToString() });
+
+                Assert.True(new ServerFileEvent(document).CanDownloadFile(false));
+
+                Assert.Equal(Local("moved.txt"), document.LocalFilePath);
+                Assert.Null(Files.Current[Files.HandlerTypes.Jallavex, document.BaseDocumentId.ToString()]);
+                File.Delete(old); // not to be uploaded, now that it is no longer indexed
+            }
+        }
+
+        [Fact]
+        public void AFolderOfTheUserKeepsItsNameWhateverTheCaseOfTheOwner()
+        {
+            string name = "Mine" + Guid.NewGuid().ToString("N");
+            var message = new SyncInstantMessage { SyncedObjectFamilyCode = "FOLDER", SyncedObjectId = Guid.NewGuid(), SyncedObjectDisplayName = name, EventOperationCode = "SET" };
+            var ev = new ServerFolderEvent(message) { FolderInfo = new FolderInformation { FolderId = message.SyncedObjectId, FolderName = name, FolderPath = name, folderOwner = "USER1" } };
+
+            ev.VerifyFolderPath();
+
+            Assert.True(Directory.Exists(Path.Combine(engine.SyncFolder, name)));
+            Folders.TryToRemoveFoldersListItem(message.SyncedObjectId);
+        }
+
+        [Fact]
         public void ADocumentWhoseNameIsTakenGetsTheDuplicateForm()
         {
             Guid id = Guid.NewGuid();
@@ -121,19 +155,45 @@ namespace Backend.Tests.Synchronization
             public bool IsInitialization { get; set; }
         }
 
+        private static Queue<IEvent> EventsQueue()
+        {
+            var manager = typeof(EventsManager).GetProperty("Current", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return (Queue<IEvent>)typeof(EventsManager).GetField("eventsQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+        }
+
         [Fact]
         public void AnEventReturnedToTheQueueIsRetriedFiveTimesWhileOnline()
         {
             WaitFor(() => AgentSessionContext.Current.Status == ServiceStatus.Online);
             var ev = new FailingEvent();
-            var manager = typeof(EventsManager).GetProperty("Current", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var queue = (Queue<IEvent>)typeof(EventsManager).GetField("eventsQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            var queue = EventsQueue();
 
-            queue.Enqueue(ev);
+            lock (queue)
+                queue.Enqueue(ev);
 
             WaitFor(() => EventsManager.IsIdle && ev.Verifications == 6);
             System.Threading.Thread.Sleep(3000);
             Assert.Equal(6, ev.Verifications);
+        }
+
+        [Fact]
+        public void EventsEnqueuedOnSeveralThreadsAtOnceAreAllKept()
+        {
+            // Changes of a folder outside the sync folder: each is verified and ignored.
+            string folder = Path.Combine(engine.Root, "burst");
+            Directory.CreateDirectory(folder);
+            WaitFor(() => EventsManager.IsIdle);
+            var queue = EventsQueue();
+
+            System.Threading.Tasks.Parallel.For(0, 4, thread =>
+            {
+                for (int i = 0; i < 10000; i++)
+                    EventsManager.Enqueue(new FileSystemEventArgs(WatcherChangeTypes.Changed, engine.Root, "burst"));
+            });
+
+            lock (queue)
+                Assert.Equal(40000, queue.Count(ev => (ev as LocalEvent)?.EventArgs.FullPath == folder));
+            WaitFor(() => EventsManager.IsIdle);
         }
     }
 }

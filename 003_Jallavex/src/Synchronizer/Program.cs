@@ -47,7 +47,7 @@ namespace Jallavex.Synchronizer
             if (!File.Exists("FolderIcon\\vault.ico"))
             {
                 Assembly asm = Assembly.GetExecutingAssembly();
-                Stream strmIcon = asm.GetManifestResourceStream("Jallavex.Synchronizer.FolderIcon.vault.ico");
+                using (Stream strmIcon = asm.GetManifestResourceStream("Jallavex.Synchronizer.FolderIcon.vault.ico"))
                 // File.Create does not create the FolderIcon folder, so it must already exist.
                 using (FileStream fs = File.Create("FolderIcon\\vault.ico"))
                 {

@@ -26,6 +26,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         private const int normalEventQueueQualifer = 5;
 
         private static EventsManager _insatance;
+        private static readonly object instanceLock = new object();
 
         private Queue<IEvent> eventsQueue;
         /// <summary>
@@ -92,8 +93,9 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                 
                 try
                 {
-                    if (this.pendingFolders.Count > 0)                        
-                        DispatchPendingFolders(this.pendingFolders.Count, pendingFolders);
+                    lock (this.pendingFolders)
+                        if (this.pendingFolders.Count > 0)                        
+                            DispatchPendingFolders(this.pendingFolders.Count, pendingFolders);
                 }
                 catch (Exception ex)
                 { System.Diagnostics.EventLog.WriteEntry("Jallavex", "PendingFoldersDispatcher - " + ex, System.Diagnostics.EventLogEntryType.Error); }
@@ -129,10 +131,17 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                 for (int i = 0; i < currentCounter; i++)
                 {
                     // A folder is skipped when a file Created event from it has been seen
-                    // (LocalEvent.Verify), so its files are not enqueued a second time.
-                    if (!pendingFoldersToIgnoreDictionary.ContainsKey(pendingFolder.FolderPath))
-                        HandlePendingFolder(pendingFolder);
-                    pendingFolders.Dequeue();
+                    // (LocalEvent.Verify), so its files are not enqueued a second time. A folder
+                    // whose scan throws is dequeued all the same, so it does not block the others.
+                    try
+                    {
+                        if (!pendingFoldersToIgnoreDictionary.ContainsKey(pendingFolder.FolderPath))
+                            HandlePendingFolder(pendingFolder);
+                    }
+                    finally
+                    {
+                        pendingFolders.Dequeue();
+                    }
                     if(pendingFolders.Count > 0)
                         pendingFolder = pendingFolders.Peek();                
                 }
@@ -166,21 +175,24 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         }
 
         /// <summary>
-        /// Created on first use, and that first access starts both dispatcher tasks.
+        /// Created on first use, and that first access starts both dispatcher tasks. The lock
+        /// keeps a first use on two threads at once from making two managers.
         /// </summary>
         static EventsManager Current
         {
             get
             {
-                if (_insatance == null)
-                    _insatance = new EventsManager();
+                lock (instanceLock)
+                    if (_insatance == null)
+                        _insatance = new EventsManager();
                 return _insatance;
             }
         }
 
         public static void Enqueue(FileSystemEventArgs eventArgs)
         {
-            EventsManager.Current.eventsQueue.Enqueue(new LocalEvent(eventArgs));
+            lock (EventsManager.Current.eventsQueue)
+                EventsManager.Current.eventsQueue.Enqueue(new LocalEvent(eventArgs));
         }
 
         internal static void Enqueue(JallavexListener.SyncInstantMessage syncInstantMessage)
@@ -189,11 +201,13 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             // is treated as a file.
             if (syncInstantMessage.SyncedObjectFamilyCode == "FOLDER")
             {
-                EventsManager.Current.eventsQueue.Enqueue(new ServerFolderEvent(syncInstantMessage));
+                lock (EventsManager.Current.eventsQueue)
+                    EventsManager.Current.eventsQueue.Enqueue(new ServerFolderEvent(syncInstantMessage));
             }
             else
             {
-                EventsManager.Current.eventsQueue.Enqueue(new ServerFileEvent(syncInstantMessage));
+                lock (EventsManager.Current.eventsQueue)
+                    EventsManager.Current.eventsQueue.Enqueue(new ServerFileEvent(syncInstantMessage));
             }
         }
 
@@ -242,14 +256,18 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                 Thread.Sleep(EventsManager.waitforAllEventsInterval);
             
             // This snapshot is passed to every Verify call, so each event can see the other events
-            // in its batch.
-            var eventsToProcess = queue.Take(numberOfEvents).ToList();
+            // in its batch. The queue is locked for each access, as other threads enqueue into it.
+            List<IEvent> eventsToProcess;
+            lock (queue)
+                eventsToProcess = queue.Take(numberOfEvents).ToList();
 
             // Only the counted events are dequeued. Anything added after the count stays queued
             // for the next pass.
             for (int i = 0; i < numberOfEvents; i++)
             {
-                var ev = queue.Dequeue();
+                IEvent ev;
+                lock (queue)
+                    ev = queue.Dequeue();
 
                 if (ev == null)
                     continue;
@@ -301,7 +319,8 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                         
                         // The event lands behind this pass's count, so it is retried on a later
                         // pass, at least 1 s later.
-                        this.eventsQueue.Enqueue(ev);
+                        lock (this.eventsQueue)
+                            this.eventsQueue.Enqueue(ev);
                         
                         break;
                     
@@ -539,12 +558,14 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         /// </summary>
         internal static void EnqueuePending(FileSystemEventArgs fileSystemEventArgs)
         {
-            EventsManager.Current.pendingEventsQueue.Enqueue(new LocalEvent(fileSystemEventArgs));
+            lock (EventsManager.Current.pendingEventsQueue)
+                EventsManager.Current.pendingEventsQueue.Enqueue(new LocalEvent(fileSystemEventArgs));
         }
 
         internal static void LocalFolderCreated(string folderPath)
         {
-            EventsManager.Current.pendingFolders.Enqueue(new PendingFolder() { FolderPath = folderPath, PendingStartTime = System.DateTime.Now });
+            lock (EventsManager.Current.pendingFolders)
+                EventsManager.Current.pendingFolders.Enqueue(new PendingFolder() { FolderPath = folderPath, PendingStartTime = System.DateTime.Now });
         }
 
         internal static void LocalFolderDeleted(string folderPath)

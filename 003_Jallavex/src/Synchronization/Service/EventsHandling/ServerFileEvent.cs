@@ -82,14 +82,15 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                     string absoluteFilePath = string.IsNullOrEmpty(FileInfo.FolderPath) ? currentSyncFolder : Path.Combine(currentSyncFolder, FileInfo.FolderPath);
 
                     // The indexed path lies outside the root this document now maps to, so the old
-                    // entry is dropped and the local path is worked out again.
-                    if (!fileListEntry.pth.ToLower().StartsWith(currentSyncFolder.ToLower()))
+                    // entry is dropped and the local path is worked out again. The separator keeps a
+                    // sibling such as C:\Sync2 from counting as inside C:\Sync.
+                    if (!fileListEntry.pth.ToLower().StartsWith(currentSyncFolder.ToLower().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                     {
                         JallavexSyncFilesListManager.Remove(fileListEntry);
                         fileListEntry = SetFilePath(currentSyncFolder);
                         if (!IsWithinSyncLocations(FileInfo.LocalFilePath, currentSyncFolder))
                             return false;
-                        return fileListEntry != null && !IsExcludedPath(fileListEntry.pth) && FileInfo.AllowDownload;
+                        return !IsExcludedPath(fileListEntry?.pth) && FileInfo.AllowDownload;
                     }
                     else if (fileListEntry.pth.ToLower().StartsWith(absoluteFilePath.ToLower()) && File.Exists(fileListEntry.pth))
                     {
@@ -105,7 +106,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                                 if (!IsWithinSyncLocations(FileInfo.LocalFilePath, currentSyncFolder))
                                     return false;
                             }
-                            return fileListEntry != null && !IsExcludedPath(fileListEntry.pth) && FileInfo.AllowDownload;
+                            return !IsExcludedPath(fileListEntry?.pth) && FileInfo.AllowDownload;
                         }
                         else
                         {

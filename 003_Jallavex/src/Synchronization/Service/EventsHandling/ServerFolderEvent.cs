@@ -211,10 +211,10 @@ namespace Jallavex.Synchronization.Service.EventsHandling
 
             List<IEvent> fileEventsList = new List<IEvent>();
 
-            // The key is FileName + FolderPath without the extension, so "a.txt" and "a.doc" in
-            // one folder share a key. Every document in a group except the first returned is
-            // marked duplicate.
-            Dictionary<string, System.Linq.IGrouping<string, FileInformation>> fileGroupedDictionary = fileInformationList.GroupBy(file => file.FileName + file.FolderPath).ToDictionary(group => group.Key);
+            // The key is FileName + FileExtension + FolderPath, the parts of the local path, so
+            // "a.txt" and "a.doc" in one folder do not share a key. Every document in a group
+            // except the first returned is marked duplicate.
+            Dictionary<string, System.Linq.IGrouping<string, FileInformation>> fileGroupedDictionary = fileInformationList.GroupBy(file => file.FileName + file.FileExtension + file.FolderPath).ToDictionary(group => group.Key);
 
             jallavex_sync_foldersItem folderListEntry = null;
             JallavexSyncFoldersListManager.TryGetFoldersListItem(JallavexSyncFoldersListManager.HandlerTypes.Jallavex, new FileInformation { BaseDocumentId = FolderInfo.FolderId }, out folderListEntry);
@@ -235,7 +235,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             {
                 // This must run before FolderPath is rewritten below, because the dictionary keys
                 // use the server's FolderPath.
-                fileInfo.IsDuplicate = fileGroupedDictionary[fileInfo.FileName + fileInfo.FolderPath].Count() > 1 && fileGroupedDictionary[fileInfo.FileName + fileInfo.FolderPath].First().BaseDocumentId != fileInfo.BaseDocumentId;
+                fileInfo.IsDuplicate = fileGroupedDictionary[fileInfo.FileName + fileInfo.FileExtension + fileInfo.FolderPath].Count() > 1 && fileGroupedDictionary[fileInfo.FileName + fileInfo.FileExtension + fileInfo.FolderPath].First().BaseDocumentId != fileInfo.BaseDocumentId;
 
                 fileInfo.FolderPath = fileInfo.FolderPath == null ? string.Empty : fileInfo.FolderPath.StartsWith(@"\") ? fileInfo.FolderPath.Remove(0, 1) : fileInfo.FolderPath;
                 // Same rebasing as in CanDownloadFolder, e.g. "Projects\Q1" under pth
@@ -296,8 +296,8 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             string localFolderPath = Path.Combine(baseLocation, FolderInfo.FolderPath);
             string currentUser = SettingsManager.Current["username"];
             // A folder owned by someone else gets the owner in parentheses, e.g. "Team" owned by
-            // "owner1" becomes "Team (owner1)". Only the username is lowercased before comparing.
-            if (!currentUser.ToLower().Equals(FolderInfo.folderOwner))
+            // "owner1" becomes "Team (owner1)". The names are compared ignoring case.
+            if (!currentUser.Equals(FolderInfo.folderOwner, StringComparison.OrdinalIgnoreCase))
                 localFolderPath += string.Format(" ({0})", FolderInfo.folderOwner);
             // GetFullPath resolves "..", so a folder path that climbs out of baseLocation is
             // skipped before any icon or directory is touched.

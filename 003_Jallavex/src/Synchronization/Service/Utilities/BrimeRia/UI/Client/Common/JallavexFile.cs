@@ -65,7 +65,8 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 
 		/// <summary>
 		/// With "LOCAL", filename is a disk path and an existing file is overwritten. With "AWS",
-		/// it is the object key. Any other StorageType throws InvalidOperationException.
+		/// it is the object key, and a write that S3 refuses throws IOException. Any other
+		/// StorageType throws InvalidOperationException.
 		/// </summary>
 		public void SaveAs(string filename)
 		{
@@ -90,7 +91,8 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 					var storage = new S3StorageHandler(storageInfo.AWSAccessKey, storageInfo.AWSSecretKey, storageInfo.AWSAppBucket);
 					if (useJallavexStream)
 					{
-						storage.SaveFile(filename, kStream);
+						if (!storage.SaveFile(filename, kStream))
+							throw new IOException();
 					}
 					break;
 
@@ -115,11 +117,11 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			{
 				// Matches the last segment after a backslash or slash. Inside the brackets '|' is
 				// a literal character, not an alternative. m.Value starts with the separator, and
-				// m.Value[0] keeps it, so "docs\report" becomes "docs\" followed by Id. Replace
-				// swaps every occurrence of the matched text, not only the tail.
+				// m.Value[0] keeps it, so "docs\report" becomes "docs\" followed by Id. Only the
+				// tail is swapped, not an earlier occurrence of the matched text.
 				System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(FilePath, @"\\([\d|\w-]*)$|/([\d|\w-]*)$");
 				if (m.Success)
-					FilePath = FilePath.Replace(m.Value, m.Value[0] + Id.ToString());
+					FilePath = FilePath.Substring(0, m.Index) + m.Value[0] + Id.ToString();
 			}
 			public Guid Id { get => id; set => id = value; }
 			public string FolderPath { get => folderPath; set => folderPath = value; }
@@ -166,6 +168,40 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			public S3Request Request { get => request; set => request = value; }
 			public S3Response Response { get => response; set => response = value; }
 			public DateTime StartTime { get => startTime; set => startTime = value; }
+		}
+
+		/// <summary>
+		/// The S3 response stream as the caller reads it; closing it releases the client and the
+		/// response that GetFileDataStraem keeps.
+		/// </summary>
+		private sealed class ReleasingStream : Stream
+		{
+			private readonly Stream inner;
+			private readonly Action release;
+
+			public ReleasingStream(Stream inner, Action release)
+			{
+				this.inner = inner;
+				this.release = release;
+			}
+
+			public override bool CanRead => inner.CanRead;
+			public override bool CanSeek => inner.CanSeek;
+			public override bool CanWrite => inner.CanWrite;
+			public override long Length => inner.Length;
+			public override long Position { get => inner.Position; set => inner.Position = value; }
+			public override int Read(byte[] buffer, int offset, int count) => inner.Read(buffer, offset, count);
+			public override long Seek(long offset, SeekOrigin origin) => inner.Seek(offset, origin);
+			public override void SetLength(long value) => inner.SetLength(value);
+			public override void Write(byte[] buffer, int offset, int count) => inner.Write(buffer, offset, count);
+			public override void Flush() => inner.Flush();
+
+			protected override void Dispose(bool disposing)
+			{
+				if (disposing)
+					release();
+				base.Dispose(disposing);
+			}
 		}
 
 		/// <summary>
@@ -391,8 +427,8 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 
 			/// <summary>
 			/// Returns the live response stream for the caller to read. The client and response
-			/// stay in ReadInstances and are disposed only when WriteObjectProgressEvent reports
-			/// 100 percent.
+			/// stay in ReadInstances and are disposed when WriteObjectProgressEvent reports 100
+			/// percent or when the caller closes the stream, whichever comes first.
 			/// </summary>
 			public Stream GetFileDataStraem(string path)
 			{
@@ -409,20 +445,26 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 						// Add throws ArgumentException if this RequestId is already present.
 						ReadInstances.Add(response.RequestId, new AWSConnectionInsance() { Client = client, Request = req, Response = response, StartTime = DateTime.Now });
 
-						response.WriteObjectProgressEvent += (owner, e) =>
+						Action release = () =>
 						{
-							if (e.PercentDone == 100)
+							if (ReadInstances.ContainsKey(response.RequestId))
 							{
 								ReadInstances[response.RequestId].Response.Dispose();
 								ReadInstances[response.RequestId].Client.Dispose();
 								ReadInstances.Remove(response.RequestId);
 							}
 						};
+						response.WriteObjectProgressEvent += (owner, e) =>
+						{
+							if (e.PercentDone == 100)
+								release();
+						};
 
-						return response.ResponseStream;
+						return new ReleasingStream(response.ResponseStream, release);
 					}
 					catch (AmazonS3Exception e)
 					{
+						client.Dispose();
 						return null;
 					}
 				}
