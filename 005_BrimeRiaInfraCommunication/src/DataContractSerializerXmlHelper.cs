@@ -8,8 +8,8 @@ using System.Xml;
 namespace BrimeRia.Infra.Communication
 {
     /// <summary>
-    /// Generic counterpart whose results are cast to T; reading decodes the string through
-    /// Encoding.Default bytes, and writing emits unindented output.
+    /// Generic counterpart whose results are cast to T; reading parses the string's UTF-8 bytes,
+    /// as writing produces them, and writing emits unindented output.
     /// </summary>
     public static class DataContractSerializerXmlHelper<T>
     {
@@ -45,7 +45,7 @@ namespace BrimeRia.Infra.Communication
                 ser = new DataContractSerializer(type);
             }
 
-            using (Stream stream = new MemoryStream(Encoding.Default.GetBytes(xml)))
+            using (Stream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
             {
                 obj = ser.ReadObject(stream);
             }

@@ -66,6 +66,21 @@ namespace Backend.Tests.BrimeRia
             Assert.Null(InvokeSeeingHeaders(false, null)[2]);
         }
 
+        private class DerivedClient : ObjectClient<IEcho>
+        {
+            public DerivedClient(EndpointAddress address)
+            {
+                ChannelFactory = new ChannelFactory<IEcho>(new BasicHttpBinding(), address);
+            }
+        }
+
+        [Fact]
+        public void AClientMadeWithoutArgumentsCallsTheFactoryItIsGiven()
+        {
+            using (var client = new DerivedClient(host.Address))
+                Assert.Equal("echo:e", client.Invoke("Echo", "e"));
+        }
+
         [Fact]
         public void InvokeRaisesTheServiceFaultUnwrapped()
         {
@@ -136,10 +151,10 @@ namespace Backend.Tests.BrimeRia
         [InlineData(true, false), InlineData(false, false)]
         public void RolesAndPermissionSetsRoundTrip(bool preserve, bool generic)
         {
-            var role = new RoleOLSEntity { ID = 3, Name = "editor" };
+            var role = new RoleOLSEntity { ID = 3, Name = "\u00E9diteur" };
             role.OperationOLSCollection.Add(new OperationOLSEntity { ID = 7, Name = "read" });
             var roleCopy = RoundTrip(role, preserve, generic);
-            Assert.Equal((3L, "editor"), (roleCopy.ID, roleCopy.Name));
+            Assert.Equal((3L, "\u00E9diteur"), (roleCopy.ID, roleCopy.Name));
             Assert.Same(roleCopy, roleCopy.OperationOLSCollection.Role);
             Assert.Equal("read", Assert.Single(roleCopy.OperationOLSCollection).Name);
 

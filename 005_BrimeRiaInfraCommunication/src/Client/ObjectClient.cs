@@ -41,7 +41,8 @@ namespace BrimeRia.Infra.Communication.Client
 
 		public ObjectClient()
 		{
-			// No channel is created here, unlike the other constructors.
+			// No channel is created here, unlike the other constructors: a derived client sets
+			// ChannelFactory, and the first call creates the channel.
 			ChannelFactory = new ChannelFactory<TServiceContract>();			
 			Initialize();
 		}
@@ -203,13 +204,17 @@ namespace BrimeRia.Infra.Communication.Client
 
 		public void Dispose()
 		{
-			// Only the channel is disposed; factories cached by GetChannelFactory stay shared.
+			// The channel is disposed, and the factory too unless GetChannelFactory cached it to
+			// be shared.
 			var tclie = Channel as IDisposable;
 			if (tclie != null)
 			{
 				tclie.Dispose();
 				Channel = null;
 			}
+			lock (factories)
+				if (!factories.ContainsValue(ChannelFactory))
+					ChannelFactory.Abort();
 		}
 		#endregion
 
@@ -254,6 +259,8 @@ namespace BrimeRia.Infra.Communication.Client
 			parameterArray[parameterArray.Length - 1] = new ObjectClientState { Callback = callback, MethodName = methodName, UserState = state };
 			parameterArray[parameterArray.Length - 2] = new AsyncCallback(OnCallback);
 
+			if (Channel == null)
+				Channel = ChannelFactory.CreateChannel();
 			using (OperationContextScope operationContext = new OperationContextScope((IContextChannel)Channel))
 			{
 				if (!HandlesFaults)
@@ -285,6 +292,8 @@ namespace BrimeRia.Infra.Communication.Client
 			// A null array means the operation takes no arguments.
 			if (parameterArray == null) parameterArray = new object[0];
 
+			if (Channel == null)
+				Channel = ChannelFactory.CreateChannel();
 			using (OperationContextScope operationContext = new OperationContextScope((IContextChannel)Channel))
 			{
 				if (!HandlesFaults)
@@ -316,23 +325,20 @@ namespace BrimeRia.Infra.Communication.Client
 
 		private ChannelFactory<TServiceContract> GetChannelFactory(string configurationName)
 		{
-			if (!factories.ContainsKey(configurationName))
+			// Every read is under the lock too, as a Dictionary cannot be read while another
+			// thread adds to it.
+			lock (factories)
 			{
-				lock (factories)
+				if (!factories.ContainsKey(configurationName))
 				{
-					// Checked again under the lock so two threads cannot add the same
-					// configuration name.
-					if (!factories.ContainsKey(configurationName))
-					{
-						var cf = new ChannelFactory<TServiceContract>(configurationName);
-						cf.Endpoint.Behaviors.Add(new ReplyFaultBehavior());
-						factories.Add(configurationName, cf);
-						return cf;
-					}
+					var cf = new ChannelFactory<TServiceContract>(configurationName);
+					cf.Endpoint.Behaviors.Add(new ReplyFaultBehavior());
+					factories.Add(configurationName, cf);
+					return cf;
 				}
-			}
 
-			return factories[configurationName];
+				return factories[configurationName];
+			}
 		}
 		#endregion
 
