@@ -40,6 +40,9 @@ namespace ConsoleProject
                     // executable.
                     processPath = pr.Modules[0].FileName;
                     pr.Kill();                    
+                    // Kill only starts the ending, so the upgrade waits until the process and its
+                    // locks on the files are gone.
+                    pr.WaitForExit(TIMEOUT);
                     process = true;
                     break;
                 }
