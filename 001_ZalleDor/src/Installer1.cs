@@ -46,9 +46,13 @@ namespace ZalleDor
             // from where it was installed rather than from the GAC.
             ProcessStartInfo processStartInfo = new ProcessStartInfo(regasmPath, @"/silent /codebase """ + dll + @"""");
             processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            // The process is not waited on, so install completes before registration does and its
-            // exit code is never checked.
-            Process.Start(processStartInfo);
+            // Install waits for the registration, and a failed one fails the install.
+            using (Process regasm = Process.Start(processStartInfo))
+            {
+                regasm.WaitForExit();
+                if (regasm.ExitCode != 0)
+                    throw new InstallException("RegAsm exited with code " + regasm.ExitCode + ".");
+            }
         }
 
 
@@ -73,7 +77,9 @@ namespace ZalleDor
             // wrote.
             ProcessStartInfo processStartInfo = new ProcessStartInfo(regasmPath, @"/u /silent /codebase """ + dll + @"""");
             processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            Process.Start(processStartInfo);
+            // Uninstall waits, so the entries are removed before the DLL's files are.
+            using (Process regasm = Process.Start(processStartInfo))
+                regasm.WaitForExit();
         }
 
         protected override void Dispose(bool disposing)
