@@ -9,7 +9,7 @@ namespace ConsoleProject
 {
     class Program
     {
-        private const string TEST_PROCESS_NAME = "jallavex.synchronizer";
+        private const string SYNCHRONIZER_PROCESS_NAME = "jallavex.synchronizer";
         private const string WINDOWS_SERVICE_PROCESS_NAME = "Jallavex Synchronization Service";
         private const string MSG_DOUPGRADE_SUCCEED = "The sources were updated.";
         private const string MSG_DOUPGRADE_FAILED = "The sources weren't updated.";
@@ -26,40 +26,40 @@ namespace ConsoleProject
         {
             IUpgrade upgrade = new Upgrade();
             string processPath = string.Empty;
-            bool process = false;
-            Process[] prs = Process.GetProcesses();
+            bool synchronizerStopped = false;
+            Process[] processes = Process.GetProcesses();
 
-            foreach (Process pr in prs)
+            foreach (Process process in processes)
             {
                 // Case-insensitive prefix match. Because of the break, only the first matching
                 // process is killed and later restarted.
-                if (pr.ProcessName.ToLower().StartsWith(TEST_PROCESS_NAME))
+                if (process.ProcessName.ToLower().StartsWith(SYNCHRONIZER_PROCESS_NAME))
                 {
                     // Read the executable path before Kill, because once the process has exited
                     // its module list can no longer be read. Modules[0] is the process's main
                     // executable.
-                    processPath = pr.Modules[0].FileName;
-                    pr.Kill();                    
+                    processPath = process.Modules[0].FileName;
+                    process.Kill();                    
                     // Kill only starts the ending, so the upgrade waits until the process and its
                     // locks on the files are gone.
-                    pr.WaitForExit(TIMEOUT);
-                    process = true;
+                    process.WaitForExit(TIMEOUT);
+                    synchronizerStopped = true;
                     break;
                 }
             }
            
-            if (!process) 
+            if (!synchronizerStopped) 
             {
-                LoggerManager.WriteMessge(MSG_DOUPGRADE_SUCCEED, EventLogEntryType.Information);
+                LoggerManager.WriteMessage(MSG_DOUPGRADE_SUCCEED, EventLogEntryType.Information);
             }
             // This runs after the synchronizer has been killed and before it is restarted.
             if (upgrade.DoUpgrade())
             {
-                LoggerManager.WriteMessge(MSG_DOUPGRADE_SUCCEED, EventLogEntryType.Information);
+                LoggerManager.WriteMessage(MSG_DOUPGRADE_SUCCEED, EventLogEntryType.Information);
             }
             else 
             {
-                LoggerManager.WriteMessge(MSG_DOUPGRADE_FAILED, EventLogEntryType.Information);
+                LoggerManager.WriteMessage(MSG_DOUPGRADE_FAILED, EventLogEntryType.Information);
             }
 
             // The path stays empty when no running synchronizer was found, so nothing is restarted
@@ -84,7 +84,7 @@ namespace ConsoleProject
             }
             catch
             {               
-                LoggerManager.WriteMessge(MSG_STOP_SERVICE, EventLogEntryType.Information);
+                LoggerManager.WriteMessage(MSG_STOP_SERVICE, EventLogEntryType.Information);
             }
         }
         private static void StartService(string serviceName, int timeoutMilliseconds)
@@ -101,7 +101,7 @@ namespace ConsoleProject
             }
             catch
             {              
-                LoggerManager.WriteMessge(MSG_START_SERVICE, EventLogEntryType.Information);
+                LoggerManager.WriteMessage(MSG_START_SERVICE, EventLogEntryType.Information);
             }
         }
     }

@@ -46,7 +46,7 @@ namespace JallavexUpgradeProject
                 Version current = AssemblyName.GetAssemblyName(Path.Combine(folder, SynchronizerFileName)).Version;
                 if (offered <= current)
                 {
-                    LoggerManager.WriteMessge("The synchronizer " + current + " is current (the gateway offers " + offered + ").", EventLogEntryType.Information);
+                    LoggerManager.WriteMessage("The synchronizer " + current + " is current (the gateway offers " + offered + ").", EventLogEntryType.Information);
                     return false;
                 }
 
@@ -56,7 +56,7 @@ namespace JallavexUpgradeProject
                     using (var web = new WebClient())
                         web.DownloadFile(new Uri(latest.DownloadURL), zip);
                     int files = Extract(zip);
-                    LoggerManager.WriteMessge("The synchronizer was upgraded from " + current + " to " + offered + ": " + files +
+                    LoggerManager.WriteMessage("The synchronizer was upgraded from " + current + " to " + offered + ": " + files +
                         " files from " + latest.DownloadURL + " into " + folder + ".", EventLogEntryType.Information);
                 }
                 finally
@@ -67,7 +67,7 @@ namespace JallavexUpgradeProject
             }
             catch (Exception e)
             {
-                LoggerManager.WriteMessge("The upgrade of " + Path.Combine(folder, SynchronizerFileName) + " failed: " + e, EventLogEntryType.Error);
+                LoggerManager.WriteMessage("The upgrade of " + Path.Combine(folder, SynchronizerFileName) + " failed: " + e, EventLogEntryType.Error);
                 return false;
             }
         }

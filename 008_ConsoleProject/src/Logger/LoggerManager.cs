@@ -12,7 +12,7 @@ namespace JallavexUpgradeProject.Logger
         /// Mono the log is kept only with MONO_EVENTLOG_TYPE set (local:folder keeps it in files).
         /// A log that cannot be written goes to the standard error instead.
         /// </summary>
-        public static void WriteMessge(string message, EventLogEntryType type)
+        public static void WriteMessage(string message, EventLogEntryType type)
         {
             try
             {
