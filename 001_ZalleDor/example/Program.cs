@@ -39,7 +39,7 @@ namespace OverlayExample
                 uint flags;
                 int hr = handler.GetOverlayInfo(buffer, MAX_PATH, out iconIndex, out flags);
                 Console.WriteLine("GetOverlayInfo: {0} icon={1} index={2} flags=0x{3:X}{4}{5}",
-                    Name(hr), hr == 0 ? Marshal.PtrToStringUni(buffer) : "", iconIndex, flags,
+                    Name(hr), hr == JallavexOverlayHandlerBase.S_OK ? Marshal.PtrToStringUni(buffer) : "", iconIndex, flags,
                     (flags & JallavexOverlayHandlerBase.ISIOI_ICONFILE) != 0 ? " ISIOI_ICONFILE" : "",
                     (flags & JallavexOverlayHandlerBase.ISIOI_ICONINDEX) != 0 ? " ISIOI_ICONINDEX" : "");
             }
@@ -58,7 +58,7 @@ namespace OverlayExample
 
         private static string Name(int hr)
         {
-            return hr == 0 ? "S_OK" : hr == 1 ? "S_FALSE" : "0x" + hr.ToString("X8");
+            return hr == JallavexOverlayHandlerBase.S_OK ? "S_OK" : hr == JallavexOverlayHandlerBase.S_FALSE ? "S_FALSE" : "0x" + hr.ToString("X8");
         }
     }
 }

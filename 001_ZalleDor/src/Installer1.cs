@@ -39,7 +39,7 @@ namespace ZalleDor
                 if (!File.Exists(regasmPath)) return;
             }
 
-            string dll = typeof(Installer1).Assembly.Location; ;
+            string dll = typeof(Installer1).Assembly.Location;
 
             Directory.SetCurrentDirectory(Path.GetDirectoryName(dll));
             // /codebase writes the DLL's full path into the registration, so the shell loads it
@@ -70,8 +70,7 @@ namespace ZalleDor
                 if (!File.Exists(regasmPath)) return;
             }
 
-            string dll = "";
-            dll = typeof(Installer1).Assembly.Location;
+            string dll = typeof(Installer1).Assembly.Location;
             Directory.SetCurrentDirectory(Path.GetDirectoryName(dll));
             // Must use the same path and /codebase as Install so /u removes the entries Install
             // wrote.

@@ -31,12 +31,12 @@ namespace Backend.Tests.ZalleDor
             {
                 SetFolder(Keys[0], null);
                 SetFolder(Keys[1], null);
-                Assert.Equal(1, handler.IsMemberOf(Path.Combine(sync, "a.txt"), 0));
+                Assert.Equal(JallavexOverlayHandlerBase.S_FALSE, handler.IsMemberOf(Path.Combine(sync, "a.txt"), 0));
 
                 SetFolder(Keys[0], sync);
-                Assert.Equal(0, handler.IsMemberOf(Path.Combine(sync, "sub", "a.txt"), 0));
-                Assert.Equal(1, handler.IsMemberOf(Path.Combine(sync + "2", "a.txt"), 0));
-                Assert.Equal(1, handler.IsMemberOf(Path.Combine(Path.GetTempPath(), "a.txt"), 0));
+                Assert.Equal(JallavexOverlayHandlerBase.S_OK, handler.IsMemberOf(Path.Combine(sync, "sub", "a.txt"), 0));
+                Assert.Equal(JallavexOverlayHandlerBase.S_FALSE, handler.IsMemberOf(Path.Combine(sync + "2", "a.txt"), 0));
+                Assert.Equal(JallavexOverlayHandlerBase.S_FALSE, handler.IsMemberOf(Path.Combine(Path.GetTempPath(), "a.txt"), 0));
             }
             finally
             {
@@ -54,7 +54,7 @@ namespace Backend.Tests.ZalleDor
             {
                 int index;
                 uint flags;
-                Assert.Equal(0, handler.GetOverlayInfo(buffer, 260, out index, out flags));
+                Assert.Equal(JallavexOverlayHandlerBase.S_OK, handler.GetOverlayInfo(buffer, 260, out index, out flags));
                 string icon = Marshal.PtrToStringUni(buffer);
                 Assert.Equal("Sync.ico", Path.GetFileName(icon));
                 Assert.True(File.Exists(icon), icon);
