@@ -29,28 +29,28 @@ public class GatewaySettings
     public string DownloadURL { get; set; } = "";
     public int DebounceMilliseconds { get; set; } = 500;
 
-    public static GatewaySettings FromAppSettings(NameValueCollection a, string baseFolder)
+    public static GatewaySettings FromAppSettings(NameValueCollection appSettings, string baseFolder)
     {
-        var s = new GatewaySettings();
-        Func<string, string, string> get = (key, def) => string.IsNullOrWhiteSpace(a[key]) ? def : a[key].Trim();
-        s.ServiceAddress = get("JallavexSyncService", s.ServiceAddress);
-        s.ListenerAddress = get("JallavexListener", s.ListenerAddress);
-        s.RepositoryFolder = Path.GetFullPath(Path.Combine(baseFolder, get("Repository", "repository")));
-        s.Users = List(a["Users"]).ToList();
-        foreach (var (key, value) in Pairs(a["Organizations"]))
-            s.Organizations[long.Parse(key, CultureInfo.InvariantCulture)] = value;
-        foreach (var (key, value) in Pairs(a["FolderOwners"]))
-            s.FolderOwners[key] = value;
-        s.VaultFolders = List(a["VaultFolders"]).ToList();
-        s.NoUploadFolders = List(a["NoUploadFolders"]).ToList();
-        s.FrozenDocuments = List(a["FrozenDocuments"]).ToList();
-        s.NoDownloadDocuments = List(a["NoDownloadDocuments"]).ToList();
-        foreach (var p in typeof(StorageAccessInfo).GetProperties()) // keys: the property names
-            p.SetValue(s.Storage, get(p.Name, p.Name == nameof(StorageAccessInfo.StorageType) ? "LOCAL" : ""));
-        s.SynchronizationServiceVersion = get(nameof(SynchronizationServiceVersion), s.SynchronizationServiceVersion);
-        s.SynchronizationDesktopVersion = get(nameof(SynchronizationDesktopVersion), s.SynchronizationDesktopVersion);
-        s.DownloadURL = get(nameof(DownloadURL), s.DownloadURL);
-        return s;
+        var settings = new GatewaySettings();
+        Func<string, string, string> get = (key, defaultValue) => string.IsNullOrWhiteSpace(appSettings[key]) ? defaultValue : appSettings[key].Trim();
+        settings.ServiceAddress = get("JallavexSyncService", settings.ServiceAddress);
+        settings.ListenerAddress = get("JallavexListener", settings.ListenerAddress);
+        settings.RepositoryFolder = Path.GetFullPath(Path.Combine(baseFolder, get("Repository", "repository")));
+        settings.Users = List(appSettings["Users"]).ToList();
+        foreach (var (key, value) in Pairs(appSettings["Organizations"]))
+            settings.Organizations[long.Parse(key, CultureInfo.InvariantCulture)] = value;
+        foreach (var (key, value) in Pairs(appSettings["FolderOwners"]))
+            settings.FolderOwners[key] = value;
+        settings.VaultFolders = List(appSettings["VaultFolders"]).ToList();
+        settings.NoUploadFolders = List(appSettings["NoUploadFolders"]).ToList();
+        settings.FrozenDocuments = List(appSettings["FrozenDocuments"]).ToList();
+        settings.NoDownloadDocuments = List(appSettings["NoDownloadDocuments"]).ToList();
+        foreach (var property in typeof(StorageAccessInfo).GetProperties()) // keys: the property names
+            property.SetValue(settings.Storage, get(property.Name, property.Name == nameof(StorageAccessInfo.StorageType) ? "LOCAL" : ""));
+        settings.SynchronizationServiceVersion = get(nameof(SynchronizationServiceVersion), settings.SynchronizationServiceVersion);
+        settings.SynchronizationDesktopVersion = get(nameof(SynchronizationDesktopVersion), settings.SynchronizationDesktopVersion);
+        settings.DownloadURL = get(nameof(DownloadURL), settings.DownloadURL);
+        return settings;
     }
 
     static IEnumerable<string> List(string value) =>

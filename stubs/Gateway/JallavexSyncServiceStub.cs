@@ -74,9 +74,9 @@ public class JallavexSyncServiceStub(GatewaySettings settings, Repository reposi
         catch (Exception e) { Console.WriteLine("FillValues " + key + ": " + e); return new JallavexGenericResult { Result = Error("APP10000 " + e.Message) }; }
     }
 
-    Dictionary<string, string> Fill(long t, string key, string[] p)
+    Dictionary<string, string> Fill(long t, string key, string[] parameters)
     {
-        Func<int, string> at = i => i < p.Length ? p[i] ?? "" : "";
+        Func<int, string> at = i => i < parameters.Length ? parameters[i] ?? "" : "";
         switch (key)
         {
             case GatewayKeys.DocumentInfo: // [id, external token, folder id]
