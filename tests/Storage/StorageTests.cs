@@ -27,7 +27,7 @@ namespace Backend.Tests.Storage
 
         public void Dispose()
         {
-            InternalCommunicationService.WaitForIdealState();
+            InternalCommunicationService.WaitForIdleState();
             Use("LOCAL");
         }
 
@@ -57,7 +57,7 @@ namespace Backend.Tests.Storage
             Assert.Equal("1/s3-down.txt", AgentSessionContext.Current.GetDocumentInformation(IdOf("s3-down.txt"), "").StoragePath);
 
             // A stream closed before its end releases its S3 client and response all the same.
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
             using (var stream = JallavexFile.FileStream(null, "1/s3-down.txt", null, "s3-down.txt"))
                 Assert.Equal('f', stream.ReadByte());
             var reads = (IDictionary)typeof(JallavexFile).GetField("ReadInstances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

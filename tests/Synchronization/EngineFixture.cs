@@ -85,7 +85,7 @@ namespace Backend.Tests.Synchronization
             LogIn();
             if (SettingsManager.Current[SettingKeys.folder] != SyncFolder)
                 InternalCommunicationService.SetSyncFolder(SyncFolder);
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
         }
 
         public static void WaitFor(Func<bool> condition, [CallerLineNumber] int line = 0)

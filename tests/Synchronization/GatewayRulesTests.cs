@@ -33,7 +33,7 @@ namespace Backend.Tests.Synchronization
 
             Write(engine.RepositoryPath("Theirs/Sub/t.txt"), "owned by owner1");
             WaitFor(() => File.Exists(local) && Entry("Theirs/Sub/t.txt")?.pth == local);
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
             Write(Local(Path.Combine("Theirs (owner1)", "mine.txt")), "added by user1");
             WaitFor(() => File.Exists(engine.RepositoryPath("Theirs/mine.txt")));
 
@@ -50,7 +50,7 @@ namespace Backend.Tests.Synchronization
             Write(engine.RepositoryPath("Vault/v.txt"), "in the vault");
             var written = File.GetLastWriteTimeUtc(engine.RepositoryPath("Vault/v.txt"));
             WaitFor(() => File.Exists(Local(Path.Combine("Vault", "v.txt"))));
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
             Assert.Equal(written, File.GetLastWriteTimeUtc(engine.RepositoryPath("Vault/v.txt")));
             Assert.Contains("vault.ico", File.ReadAllText(ini));
             Assert.False(File.Exists(engine.RepositoryPath("Vault/desktop.ini")));
@@ -71,11 +71,11 @@ namespace Backend.Tests.Synchronization
             Write(engine.RepositoryPath("Projects/frozen.txt"), "frozen");
             Write(engine.RepositoryPath("Projects/hidden.txt"), "hidden");
             WaitFor(() => File.Exists(Local(Path.Combine("Locked", "l.txt"))) && File.Exists(Local(Path.Combine("Projects", "frozen.txt"))));
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
 
             Write(Local(Path.Combine("Locked", "new.txt")), "not for a locked folder");
             Write(Local(Path.Combine("Projects", "frozen.txt")), "changed while frozen");
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
 
             Assert.False(File.Exists(engine.RepositoryPath("Locked/new.txt")));
             Assert.Equal("frozen", File.ReadAllText(engine.RepositoryPath("Projects/frozen.txt")));

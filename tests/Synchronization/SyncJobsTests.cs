@@ -58,7 +58,7 @@ namespace Backend.Tests.Synchronization
 
             InternalCommunicationService.SyncNow();
 
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
             foreach (var file in new[] { "Projects/a.txt", "Projects/Sub/b.txt", "own1.txt", "own2.md" })
             {
                 string local = Path.Combine(engine.SyncFolder, file);
@@ -88,7 +88,7 @@ namespace Backend.Tests.Synchronization
             Write(root, "changed at the root");
             WaitFor(() => File.ReadAllText(engine.RepositoryPath(name)) == "changed at the root");
             DateTime uploaded = File.GetLastWriteTimeUtc(shared);
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
 
             Assert.Equal("new in a shared folder", File.ReadAllText(engine.RepositoryPath("Projects/Sub/" + name)));
             Assert.Equal(shared, Entry("Projects/Sub/" + name).pth);
@@ -107,7 +107,7 @@ namespace Backend.Tests.Synchronization
             WaitFor(() => File.Exists(local) && File.ReadAllText(local) == "added on the server");
             Write(engine.RepositoryPath("Projects/server.txt"), "changed on the server");
             WaitFor(() => File.ReadAllText(local) == "changed on the server");
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
             File.Delete(engine.RepositoryPath("Projects/server.txt"));
             WaitFor(() => Entry("Projects/server.txt") == null);
             Assert.True(File.Exists(local));
@@ -117,7 +117,7 @@ namespace Backend.Tests.Synchronization
 
             Write(engine.RepositoryPath("Team/t.txt"), "in a second shared folder");
             WaitFor(() => Entry("Team/t.txt") != null);
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
             Directory.Delete(engine.RepositoryPath("Team"), true);
             WaitFor(() => Entry("Team/t.txt") == null);
         }
@@ -143,7 +143,7 @@ namespace Backend.Tests.Synchronization
             engine.Syncing();
             string local = Path.Combine(engine.SyncFolder, "gone.txt"), unknown = Guid.NewGuid().ToString();
             Write(local, "known once");
-            Assert.True(InternalCommunicationService.WaitForIdealState());
+            Assert.True(InternalCommunicationService.WaitForIdleState());
             Files.AddOrUpdate(new jallavex_sync_filesItem { kid = unknown, pth = local, ts = "0", fid = Guid.Empty.ToString() });
 
             File.AppendAllText(local, ", changed");

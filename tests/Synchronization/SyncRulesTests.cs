@@ -81,9 +81,9 @@ namespace Backend.Tests.Synchronization
             Write(Local("ts.txt"), "synced");
             Files.AddOrUpdate(new jallavex_sync_filesItem { kid = document.BaseDocumentId.ToString(), pth = Local("ts.txt"), ts = "1000", fid = Guid.Empty.ToString() });
 
-            document.RemoteModficationDate = new DateTime(101000);
+            document.RemoteModificationDate = new DateTime(101000);
             Assert.False(new ServerFileEvent(document).CanDownloadFile(false));
-            document.RemoteModficationDate = new DateTime(101001);
+            document.RemoteModificationDate = new DateTime(101001);
             Assert.True(new ServerFileEvent(document).CanDownloadFile(false));
         }
 

@@ -67,7 +67,7 @@ namespace Jallavex.Synchronization.Service
             using (var client = new JallavexSyncClient())
             {
                 string token = client.UserAuthenticationLocalPublic(tenantId, globalToken);
-                if (token == WCFErrors.CommunitcationError)
+                if (token == WCFErrors.CommunicationError)
                 {
                     Status = ServiceStatus.Offline;
                     return;
@@ -190,7 +190,7 @@ namespace Jallavex.Synchronization.Service
         /// Waits until the event queues and the transfers have stayed idle for three checks in a
         /// row; false when that does not happen within the timeout.
         /// </summary>
-        public static bool WaitForIdeal(int timeoutSeconds = 600)
+        public static bool WaitForIdle(int timeoutSeconds = 600)
         {
             int idleChecks = 0;
             for (int second = 0; second < timeoutSeconds; second++)
@@ -232,7 +232,7 @@ namespace Jallavex.Synchronization.Service
                 FileExtension = Value(values, VersionColumns.CurrentVersionExtension),
                 FolderPath = Value(values, Assets.Base.DirectoryPath),
                 StoragePath = Value(values, Assets.Base.FilePath),
-                RemoteModficationDate = new DateTime(ToTicks(Value(values, Assets.Base.ModificationDate)), DateTimeKind.Utc),
+                RemoteModificationDate = new DateTime(ToTicks(Value(values, Assets.Base.ModificationDate)), DateTimeKind.Utc),
                 IsFrozen = ToBool(Value(values, Assets.Base.IsAssetFrozen)),
                 AllowDownload = ToBool(Value(values, AssetAccessLink.AllowDownload)),
                 AllowUploadVersions = ToBool(Value(values, AssetAccessLink.AllowUpdateVersions)),
@@ -255,8 +255,8 @@ namespace Jallavex.Synchronization.Service
 
         private static bool ToBool(string value)
         {
-            bool flag;
-            return bool.TryParse(value, out flag) && flag;
+            bool parsed;
+            return bool.TryParse(value, out parsed) && parsed;
         }
 
         private static long ToTicks(string value)

@@ -141,15 +141,15 @@ namespace Jallavex.Synchronizer.WCF
             }
         }
 
-        public bool WaitForIdealState()
+        public bool WaitForIdleState()
         {
             try
             {
-                return InternalCommunicationService.WaitForIdealState();
+                return InternalCommunicationService.WaitForIdleState();
             }
             catch (Exception ex)
             {
-                EventLog.WriteEntry(LogSourceName, "WaitForIdealState - " + ex.ToString(), EventLogEntryType.Error);
+                EventLog.WriteEntry(LogSourceName, "WaitForIdleState - " + ex.ToString(), EventLogEntryType.Error);
                 // A failed call also returns false, the same as not reaching the state.
                 return false;                
             }

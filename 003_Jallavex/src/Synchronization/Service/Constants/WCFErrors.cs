@@ -5,6 +5,6 @@ namespace Jallavex.Synchronization.Service.Constants
         /// <summary>
         /// Error code matched as text, so the string value must stay unchanged.
         /// </summary>
-        public const string CommunitcationError = "COMMUNICATION_ERROR"; 
+        public const string CommunicationError = "COMMUNICATION_ERROR"; 
     }
 }

@@ -23,9 +23,9 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         /// Retry limit for events that return ReturnToQueue. It is compared against
         /// IEvent.Iteration.
         /// </summary>
-        private const int normalEventQueueQualifer = 5;
+        private const int eventRetryLimit = 5;
 
-        private static EventsManager _insatance;
+        private static EventsManager _instance;
         private static readonly object instanceLock = new object();
 
         private Queue<IEvent> eventsQueue;
@@ -49,8 +49,8 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             public DateTime PendingStartTime { get; set; }
         }
 
-        Task t_eventsDispathcer = null;
-        Task t_pendingFoldersDispathcer = null;
+        Task eventsDispatcherTask = null;
+        Task pendingFoldersDispatcherTask = null;
         /// <summary>
         /// Directories in which a file Created event was seen. It is shared with LocalEvent
         /// threads, so access is under lock.
@@ -68,27 +68,27 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             this.pendingFolders = new Queue<PendingFolder>();
             this.pendingFoldersToIgnore = new Queue<string>();
 
-            t_eventsDispathcer = new Task( EventsDispatcher);
-            t_eventsDispathcer.Start();
+            eventsDispatcherTask = new Task( EventsDispatcher);
+            eventsDispatcherTask.Start();
 
-            t_pendingFoldersDispathcer = new Task(PendingFoldersDispatcher);
-            t_pendingFoldersDispathcer.Start();
+            pendingFoldersDispatcherTask = new Task(PendingFoldersDispatcher);
+            pendingFoldersDispatcherTask.Start();
         }
 
         private void PendingFoldersDispatcher()
         {
             while (true)
             {
-                if (t_pendingFoldersDispathcer.IsCanceled
-                        || t_pendingFoldersDispathcer.IsCompleted
-                        || t_pendingFoldersDispathcer.IsFaulted)
+                if (pendingFoldersDispatcherTask.IsCanceled
+                        || pendingFoldersDispatcherTask.IsCompleted
+                        || pendingFoldersDispatcherTask.IsFaulted)
                     return;
 
                 // If the events loop has ended, this loop stops too, because the file events it
                 // would enqueue would never be consumed.
-                if (t_eventsDispathcer.IsCanceled
-                    || t_eventsDispathcer.IsCompleted
-                    || t_eventsDispathcer.IsFaulted)
+                if (eventsDispatcherTask.IsCanceled
+                    || eventsDispatcherTask.IsCompleted
+                    || eventsDispatcherTask.IsFaulted)
                     return;
                 
                 try
@@ -183,9 +183,9 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             get
             {
                 lock (instanceLock)
-                    if (_insatance == null)
-                        _insatance = new EventsManager();
-                return _insatance;
+                    if (_instance == null)
+                        _instance = new EventsManager();
+                return _instance;
             }
         }
 
@@ -215,9 +215,9 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         {
             while (true)
             {
-                if (t_eventsDispathcer.IsCanceled
-                    || t_eventsDispathcer.IsCompleted
-                    || t_eventsDispathcer.IsFaulted)
+                if (eventsDispatcherTask.IsCanceled
+                    || eventsDispatcherTask.IsCompleted
+                    || eventsDispatcherTask.IsFaulted)
                     return;
 
                 try
@@ -288,7 +288,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                         break;
 
                     case VerificationResult.DeleteFolder:
-                        (ev as ServerFolderEvent).HandleDelete();
+                        ev.HandleDelete();
                         break;
 
                     case VerificationResult.UploadDocument:
@@ -314,7 +314,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                         if (AgentSessionContext.Current.Status == ServiceStatus.Online)
                             ev.Iteration += 1;
                         
-                        if (ev.Iteration > EventsManager.normalEventQueueQualifer)
+                        if (ev.Iteration > EventsManager.eventRetryLimit)
                             break;
                         
                         // The event lands behind this pass's count, so it is retried on a later
@@ -585,13 +585,13 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         }
 
         /// <summary>
-        /// With folderPath true the argument is the folder itself; otherwise its parent directory
+        /// With isFolderPath true the argument is the folder itself; otherwise its parent directory
         /// is used. The lock keeps this from interleaving with a dispatch pass.
         /// </summary>
-        internal static void UnsetPendingFoldersByFilePath(string filePath, bool folderPath = false)
+        internal static void UnsetPendingFoldersByFilePath(string filePath, bool isFolderPath = false)
         {
             lock (EventsManager.Current.pendingFoldersToIgnore)
-                EventsManager.Current.pendingFoldersToIgnore.Enqueue(folderPath ? filePath : System.IO.Path.GetDirectoryName(filePath));
+                EventsManager.Current.pendingFoldersToIgnore.Enqueue(isFolderPath ? filePath : System.IO.Path.GetDirectoryName(filePath));
         }
     }
 }

@@ -119,8 +119,8 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                     // synced folders list. Guid.Empty skips the folder permission check.
                     if (FileInfo.SharedFolderId != Guid.Empty)
                     {
-                        OperationsHandlers.FileInformation outObject = null;
-                        var folderInfo = AgentSessionContext.Current.GetFolderInformation(FileInfo.SharedFolderId, Guid.Empty, out outObject);
+                        OperationsHandlers.FileInformation fileInformation = null;
+                        var folderInfo = AgentSessionContext.Current.GetFolderInformation(FileInfo.SharedFolderId, Guid.Empty, out fileInformation);
                         if (!folderInfo.AllowUpload)
                             return false;
                     }
@@ -171,7 +171,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                 FileInfo.AllowUploadVersions = docInfo.AllowUploadVersions;
                 FileInfo.ExternalToken = docInfo.ExternalToken;
                 FileInfo.LocalFilePath = args.FullPath;
-                FileInfo.RemoteModficationDate = docInfo.RemoteModficationDate;                
+                FileInfo.RemoteModificationDate = docInfo.RemoteModificationDate;                
                 SetFolderPath();
 
                 var localFolder = Settings.SettingsManager.Current["folder"];
@@ -192,11 +192,11 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         {
             CleanRootLocation();
 
-            var localFilePath = Path.GetDirectoryName(args.FullPath);
+            var localFolderPath = Path.GetDirectoryName(args.FullPath);
             // Strips one leading backslash before the lookup. Example: "\Docs\a.txt" gives "Docs".
-            localFilePath = String.IsNullOrEmpty(localFilePath) ? String.Empty : (localFilePath.StartsWith("\\") ? localFilePath.Remove(0, 1) : localFilePath);
+            localFolderPath = String.IsNullOrEmpty(localFolderPath) ? String.Empty : (localFolderPath.StartsWith("\\") ? localFolderPath.Remove(0, 1) : localFolderPath);
             jallavex_sync_foldersItem item = null;
-            if (JallavexSyncFoldersListManager.TryGetFoldersListItem(JallavexSyncFoldersListManager.HandlerTypes.Windows, new OperationsHandlers.FileInformation(){FolderPath = localFilePath}, out item))
+            if (JallavexSyncFoldersListManager.TryGetFoldersListItem(JallavexSyncFoldersListManager.HandlerTypes.Windows, new OperationsHandlers.FileInformation(){FolderPath = localFolderPath}, out item))
                 FileInfo.SharedFolderId = Guid.Parse(item.kid);
         }
 

@@ -79,7 +79,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                     if (!string.IsNullOrEmpty(FileInfo.FolderPath))
                         currentSyncFolder = GetFolderBaseLocation(currentSyncFolder);
                     FileInfo.RelativeBaseLocation = currentSyncFolder;
-                    string absoluteFilePath = string.IsNullOrEmpty(FileInfo.FolderPath) ? currentSyncFolder : Path.Combine(currentSyncFolder, FileInfo.FolderPath);
+                    string absoluteFolderPath = string.IsNullOrEmpty(FileInfo.FolderPath) ? currentSyncFolder : Path.Combine(currentSyncFolder, FileInfo.FolderPath);
 
                     // The indexed path lies outside the root this document now maps to, so the old
                     // entry is dropped and the local path is worked out again. The separator keeps a
@@ -92,7 +92,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                             return false;
                         return !IsExcludedPath(fileListEntry?.pth) && FileInfo.AllowDownload;
                     }
-                    else if (fileListEntry.pth.ToLower().StartsWith(absoluteFilePath.ToLower()) && File.Exists(fileListEntry.pth))
+                    else if (fileListEntry.pth.ToLower().StartsWith(absoluteFolderPath.ToLower()) && File.Exists(fileListEntry.pth))
                     {
                         // The shared folder differs from the indexed one, but the file is
                         // re-indexed only when its parent directory differs too.
@@ -114,7 +114,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                             // ticks (10 ms) newer than the stored ts. For example, stored 1000 and
                             // remote 100500 differ by 99500 and are ignored. A ts that is not a
                             // whole number throws here.
-                            return !IsExcludedPath(fileListEntry.pth) && FileInfo.AllowDownload && (FileInfo.RemoteModficationDate.Ticks - long.Parse(fileListEntry.ts)) > 100000;
+                            return !IsExcludedPath(fileListEntry.pth) && FileInfo.AllowDownload && (FileInfo.RemoteModificationDate.Ticks - long.Parse(fileListEntry.ts)) > 100000;
                         }
                     }
                     else
@@ -155,7 +155,7 @@ namespace Jallavex.Synchronization.Service.EventsHandling
         
         }
 
-         private string GetRelaivePathLocation(string filePath , string defaultLocation)
+         private string GetRelativePathLocation(string filePath , string defaultLocation)
         {
             string lowerFilePath = filePath.ToLower();
             Dictionary<string, string> rootLocations = AgentSessionContext.GetRootLocations();

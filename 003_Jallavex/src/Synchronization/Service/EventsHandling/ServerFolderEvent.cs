@@ -130,10 +130,10 @@ namespace Jallavex.Synchronization.Service.EventsHandling
 
             if (fileInformation.BaseDocumentId != Guid.Empty)
             {
-                int indexed = fileInformation.FolderPath.IndexOf(FolderInfo.FolderPath);
-                if (indexed > 0)
+                int index = fileInformation.FolderPath.IndexOf(FolderInfo.FolderPath);
+                if (index > 0)
                 {
-                    fileInformation.FolderPath = fileInformation.FolderPath.Substring(indexed);
+                    fileInformation.FolderPath = fileInformation.FolderPath.Substring(index);
                 }
 
                 FileInfo = fileInformation;
@@ -186,12 +186,12 @@ namespace Jallavex.Synchronization.Service.EventsHandling
                 FileInformation[] fileInformationList = null;
                 FolderInfo = AgentSessionContext.Current.GetFolderInformation(syncInstantMessage.SyncedObjectId, syncInstantMessage.SyncedEventId, out fileInformationList, false);
                 var fileEntries = JallavexSyncFilesListManager.GetFileEntriesByFolderId(FolderInfo.FolderId);
-                var fileListDiffrence = fileEntries.Join(fileInformationList,
-                    existingF => existingF.kid.ToLower(),
-                    recievedFile => recievedFile.BaseDocumentId.ToString().ToLower(),
-                    (existingF, recievedFile) => existingF);
-                foreach (var diffItem in fileListDiffrence)
-                    JallavexSyncFilesListManager.Remove(diffItem);
+                var matchedEntries = fileEntries.Join(fileInformationList,
+                    entry => entry.kid.ToLower(),
+                    document => document.BaseDocumentId.ToString().ToLower(),
+                    (entry, document) => entry);
+                foreach (var matchedEntry in matchedEntries)
+                    JallavexSyncFilesListManager.Remove(matchedEntry);
 
             }catch (Exception ex)
             {
@@ -220,14 +220,14 @@ namespace Jallavex.Synchronization.Service.EventsHandling
             JallavexSyncFoldersListManager.TryGetFoldersListItem(JallavexSyncFoldersListManager.HandlerTypes.Jallavex, new FileInformation { BaseDocumentId = FolderInfo.FolderId }, out folderListEntry);
 
             var fileEntries = JallavexSyncFilesListManager.GetFileEntriesByFolderId(FolderInfo.FolderId);
-            var fileListDiffrence =  fileEntries.Join( fileInformationList,
-                existingF => existingF.kid.ToLower(),
-                recievedFile => recievedFile.BaseDocumentId.ToString().ToLower(),
-                (existingF, recievedFile)=> existingF);
+            var matchedEntries =  fileEntries.Join( fileInformationList,
+                entry => entry.kid.ToLower(),
+                document => document.BaseDocumentId.ToString().ToLower(),
+                (entry, document)=> entry);
 
             // These are index entries with no matching document in the reply. ToList fixes the set
             // before the first removal.
-            var unsyncFiles=fileEntries.Except(fileListDiffrence).ToList();
+            var unsyncFiles=fileEntries.Except(matchedEntries).ToList();
             foreach (var diffItem in unsyncFiles)
                 JallavexSyncFilesListManager.Remove(diffItem);
 

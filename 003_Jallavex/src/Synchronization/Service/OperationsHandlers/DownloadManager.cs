@@ -44,7 +44,7 @@ namespace Jallavex.Synchronization.Service.OperationsHandlers
                 using (var source = JallavexFile.FileStream(SettingsManager.Current[SettingKeys.token], fileInfo.StoragePath, null, fileInfo.FileName))
                 using (var target = File.Create(path))
                     source.CopyTo(target);
-                File.SetLastWriteTimeUtc(path, fileInfo.RemoteModficationDate);
+                File.SetLastWriteTimeUtc(path, fileInfo.RemoteModificationDate);
 
                 JallavexSyncFilesListManager.Record(fileInfo, path);
             }

@@ -16,7 +16,7 @@ namespace Jallavex.Synchronization.Service.OperationsHandlers
         public string LocalHandle { get; set; }
         public string RelativeBaseLocation { get; set; }
         public Guid SharedFolderId { get; set; }
-        public DateTime RemoteModficationDate { get; set; }
+        public DateTime RemoteModificationDate { get; set; }
         public bool AllowDownload { get; set; }
         public bool AllowUploadVersions { get; set; }
         public bool IsFrozen { get; set; }

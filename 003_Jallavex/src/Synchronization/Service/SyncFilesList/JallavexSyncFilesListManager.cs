@@ -59,7 +59,7 @@ namespace Jallavex.Synchronization.Service.SyncFilesList
             get
             {
                 Func<jallavex_sync_filesItem, string> key = type == HandlerTypes.Windows ? (item => item.pth)
-                    : type == HandlerTypes.WindowsId ? (Func<jallavex_sync_filesItem, string>)(item => item.wid) : (item => item.kid);
+                    : type == HandlerTypes.WindowsId ? (item => item.wid) : (item => item.kid);
                 return List.items.FirstOrDefault(item => string.Equals(key(item), value, StringComparison.OrdinalIgnoreCase));
             }
         }
@@ -96,7 +96,7 @@ namespace Jallavex.Synchronization.Service.SyncFilesList
             {
                 kid = document.BaseDocumentId.ToString(),
                 pth = path,
-                ts = document.RemoteModficationDate.Ticks.ToString(),
+                ts = document.RemoteModificationDate.Ticks.ToString(),
                 fid = document.SharedFolderId.ToString(),
                 ext = document.ExternalToken,
                 wid = WinAPIFileIdentification.GetUniqueFileId(path).ToString()

@@ -21,8 +21,7 @@ namespace Jallavex.Synchronization.Service.Utilities
 				}
 
 				// High 1 and low 2 give (1 << 32) + 2 = 4294967298.
-				ulong result = ((ulong)fileInfo.FileIndexHigh << 32) + fileInfo.FileIndexLow;
-				return result;
+				return ((ulong)fileInfo.FileIndexHigh << 32) + fileInfo.FileIndexLow;
 			}
 			catch
 			{

@@ -28,7 +28,7 @@ namespace Jallavex.Synchronization.Service.WCF.Clients
 		{
 			try
 			{
-				return (string)Invoke("UserAuthenticationLocalPublic", new object[] { (object)actualTenantId, (object)token });
+				return (string)Invoke("UserAuthenticationLocalPublic", new object[] { actualTenantId, token });
 			}
 			catch (System.ServiceModel.EndpointNotFoundException exc)
 			{

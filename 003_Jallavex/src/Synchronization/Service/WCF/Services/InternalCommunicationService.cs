@@ -18,22 +18,20 @@ namespace Jallavex.Synchronization.Service.WCF.Services
 	{
 		public static ServiceStatusResponse GetCurrentStatus()
 		{
-			var status = new ServiceStatusResponse
+			return new ServiceStatusResponse
 			{
 				AgentStatus = AgentSessionContext.Current.Status,
 				SyncronizationStatus = AgentSessionContext.Current.SynchronizationStatus,
 				UpgradeCheckStatus = AgentSessionContext.Current.UpgradeCheckStatus,
 				FilesInSync = AgentSessionContext.Current.SyncFiles
 			};
-			return status;
 		}
 		/// <summary>
 		/// Returns the organizations the user can choose from, keyed by tenant id.
 		/// </summary>
 		public static System.Collections.Generic.IDictionary<long, string> SetUserCredentials(string username, string password)
 		{
-			var orgs = AgentSessionContext.Current.AuthenticateUser(username, password);
-			return orgs;
+			return AgentSessionContext.Current.AuthenticateUser(username, password);
 		}
 
 		public static void SetOrganization(long tenantId, string orgName)
@@ -129,8 +127,7 @@ namespace Jallavex.Synchronization.Service.WCF.Services
 				.Where(item => !string.IsNullOrEmpty(item.ts))
 				.OrderByDescending(item => Convert.ToInt64(item.ts));
 
-			jallavex_sync_files res = new jallavex_sync_files { items = sortedFiles.Take(entries).ToArray() };
-			return res;
+			return new jallavex_sync_files { items = sortedFiles.Take(entries).ToArray() };
 		}
 
 		public static void SyncNow()
@@ -138,9 +135,9 @@ namespace Jallavex.Synchronization.Service.WCF.Services
 			AgentSessionContext.SyncJallavexDocuments();
 		}
 
-		public static bool WaitForIdealState()
+		public static bool WaitForIdleState()
 		{
-			return AgentSessionContext.WaitForIdeal();
+			return AgentSessionContext.WaitForIdle();
 		}
 	}
 }

@@ -57,8 +57,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 
 		public static StorageAccessInfo GetStorageAccessInfo(string token)
 		{
-			var storageInfo = AgentSessionContext.Current.GetStorageInfo();
-			return storageInfo;
+			return AgentSessionContext.Current.GetStorageInfo();
 		}
 
 		#region Stream Actions
@@ -141,12 +140,10 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			switch (storageInfo.StorageType)
 			{
 				case "LOCAL":
-					FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-					return stream;
+					return new FileStream(filePath, FileMode.Open, FileAccess.Read);
 				case "AWS":
 					var storage = new S3StorageHandler(storageInfo.AWSAccessKey, storageInfo.AWSSecretKey, storageInfo.AWSAppBucket);
-					Stream str = storage.GetFileDataStraem(filePath);
-					return str;
+					return storage.GetFileDataStream(filePath);
 
 				default:
 					throw new InvalidOperationException();
@@ -157,7 +154,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 		/// Holds a client and its response so neither is disposed while the returned S3 stream is
 		/// still being read.
 		/// </summary>
-		private struct AWSConnectionInsance
+		private struct AWSConnectionInstance
 		{
 			private AmazonS3Client client;
 			private S3Request request;
@@ -172,7 +169,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 
 		/// <summary>
 		/// The S3 response stream as the caller reads it; closing it releases the client and the
-		/// response that GetFileDataStraem keeps.
+		/// response that GetFileDataStream keeps.
 		/// </summary>
 		private sealed class ReleasingStream : Stream
 		{
@@ -207,7 +204,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 		/// <summary>
 		/// Keyed by S3 RequestId. It is static and shared by every caller, with no locking.
 		/// </summary>
-		private static Dictionary<string, AWSConnectionInsance> ReadInstances = new Dictionary<string, AWSConnectionInsance> { };
+		private static Dictionary<string, AWSConnectionInstance> ReadInstances = new Dictionary<string, AWSConnectionInstance> { };
 		#endregion
 
 		/// <summary>
@@ -217,18 +214,18 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 		private class S3StorageHandler
 		{
 			private string accessKey;
-			private string securityKey;
+			private string secretKey;
 			private string bucketName;
 
-			public S3StorageHandler(string accessKey, string securityKey, string bucketName)
+			public S3StorageHandler(string accessKey, string secretKey, string bucketName)
 			{
 				AccessKey = accessKey;
-				SecurityKey = securityKey;
+				SecretKey = secretKey;
 				BucketName = bucketName;
 			}
 
 			public string AccessKey { get => accessKey; set => accessKey = value; }
-			public string SecurityKey { get => securityKey; set => securityKey = value; }
+			public string SecretKey { get => secretKey; set => secretKey = value; }
 			public string BucketName { get => bucketName; set => bucketName = value; }
 
 			/// <summary>
@@ -243,7 +240,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 				req.Key = path;
 				try
 				{
-					using (var s3client = new AmazonS3Client(AccessKey, SecurityKey))
+					using (var s3client = new AmazonS3Client(AccessKey, SecretKey))
 					{
 						try
 						{
@@ -284,7 +281,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			{
 				try
 				{
-					using (var s3client = new AmazonS3Client(AccessKey, SecurityKey))
+					using (var s3client = new AmazonS3Client(AccessKey, SecretKey))
 					{
 						try
 						{
@@ -314,7 +311,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 
 			/// <summary>
 			/// This overload's client takes credentials from the SDK's default configuration, not
-			/// from AccessKey/SecurityKey. No server-side encryption is requested.
+			/// from AccessKey/SecretKey. No server-side encryption is requested.
 			/// </summary>
 			public bool SaveFile(string path, byte[] data)
 			{
@@ -351,7 +348,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			{
 				try
 				{
-					using (var s3client = new AmazonS3Client(AccessKey, SecurityKey))
+					using (var s3client = new AmazonS3Client(AccessKey, SecretKey))
 					{
 						try
 						{
@@ -430,11 +427,11 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			/// stay in ReadInstances and are disposed when WriteObjectProgressEvent reports 100
 			/// percent or when the caller closes the stream, whichever comes first.
 			/// </summary>
-			public Stream GetFileDataStraem(string path)
+			public Stream GetFileDataStream(string path)
 			{
 				try
 				{
-					var client = new AmazonS3Client(AccessKey, SecurityKey);
+					var client = new AmazonS3Client(AccessKey, SecretKey);
 					try
 					{
 						var req = new GetObjectRequest();
@@ -443,7 +440,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 
 						GetObjectResponse response = client.GetObject(req);
 						// Add throws ArgumentException if this RequestId is already present.
-						ReadInstances.Add(response.RequestId, new AWSConnectionInsance() { Client = client, Request = req, Response = response, StartTime = DateTime.Now });
+						ReadInstances.Add(response.RequestId, new AWSConnectionInstance() { Client = client, Request = req, Response = response, StartTime = DateTime.Now });
 
 						Action release = () =>
 						{
@@ -481,7 +478,7 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			{
 				try
 				{
-					using (var s3client = new AmazonS3Client(AccessKey, SecurityKey))
+					using (var s3client = new AmazonS3Client(AccessKey, SecretKey))
 					{
 						try
 						{
@@ -551,10 +548,8 @@ namespace Jallavex.Synchronization.Service.Utilities.BrimeRia.UI.Client.Common
 			switch (storageInfo.StorageType)
 			{
 				case "LOCAL":
-					var tempPath = System.IO.Path.GetTempPath();
-					return tempPath;
+					return System.IO.Path.GetTempPath();
 				case "AWS":
-					var storage = new S3StorageHandler(storageInfo.AWSAccessKey, storageInfo.AWSSecretKey, storageInfo.AWSAppBucket);
 					return storageInfo.AWSTempFolder;
 				default:
 					throw new InvalidOperationException();
