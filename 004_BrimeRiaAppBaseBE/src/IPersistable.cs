@@ -20,7 +20,7 @@ namespace BrimeRia.App.Base.BE
 
         /// <summary>
         /// DataContractSerializer does not call the non-parameter constructor so internal objects do not get initialized.
-        /// This method get's called after construction by the DataContractSerizlier to validate after construction. 
+        /// This method get's called after construction by the DataContractSerializer to validate after construction. 
         /// Unfortunately the parameter less constructor must still be made public because the DataContractSerializer cannot
         /// handle non-public constructor (ie it is a bug in Microsoft's implementation of the DataContractSerializer).
         /// </summary>

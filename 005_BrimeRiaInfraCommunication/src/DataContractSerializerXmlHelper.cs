@@ -15,7 +15,7 @@ namespace BrimeRia.Infra.Communication
     {
         #region Methods
         /// <summary>
-        ///     Dado un xml generado por un DataContratSerializer, lo recupera a tipo
+        ///     Dado un xml generado por un DataContractSerializer, lo recupera a tipo
         /// </summary>
         public static T BuildFromDataContractXml(string xml, Type type, bool preserveObjectReferences)
         {
@@ -55,7 +55,7 @@ namespace BrimeRia.Infra.Communication
         }
 
         /// <summary>
-        ///     Dado un xml generado por un DataContratSerializer, lo recupera a tipo
+        ///     Dado un xml generado por un DataContractSerializer, lo recupera a tipo
         /// </summary>
         public static T BuildFromDataContractXml(string xml, bool preserveObjectReferences)
         {
@@ -64,15 +64,7 @@ namespace BrimeRia.Infra.Communication
                 throw new ArgumentNullException("BuildFromDataContractXml-xml");
             }
 
-            // A null deserialized object yields default(T).
-            T obj = default(T);
-            object temp = BuildFromDataContractXml(xml, typeof(T), preserveObjectReferences);
-            if (temp != null)
-            {
-                obj = (T)temp;
-            }
-
-            return obj;
+            return BuildFromDataContractXml(xml, typeof(T), preserveObjectReferences);
         }
 
 
@@ -174,7 +166,7 @@ namespace BrimeRia.Infra.Communication
     {
         #region Methods
         /// <summary>
-        ///     Dado un xml generado por un DataContratSerializer, lo recupera al tipo indicado
+        ///     Dado un xml generado por un DataContractSerializer, lo recupera al tipo indicado
         /// </summary>
         public static object BuildFromDataContractXml(string xml, Type type, bool preserveObjectReferences)
         {

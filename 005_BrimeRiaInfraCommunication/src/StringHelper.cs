@@ -21,18 +21,14 @@ namespace BrimeRia.Infra.Communication
         {
             // A leading BOM stays in the result as U+FEFF, and invalid bytes become U+FFFD.
             UTF8Encoding encoding = new UTF8Encoding();
-            string retorno = encoding.GetString(characters);
-
-            return retorno;
+            return encoding.GetString(characters);
         }
 
         public static Byte[] StringToUTF8ByteArray(string pXmlString)
         {
             // GetBytes writes no BOM.
             UTF8Encoding encoding = new UTF8Encoding();
-            Byte[] byteArray = encoding.GetBytes(pXmlString);
-
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
         #endregion //Methods
     }

@@ -11,20 +11,16 @@ namespace BrimeRia.Infra.Security.Entities
     public class PermissionSetOLSEntity : BusinessEntityBase<long>
     {
         private bool _bIsInherited;
-        /// <summary>
-        /// Prefixes on the backing field names do not match their types; the property types are the
-        /// ones that count.
-        /// </summary>
-        private int _lParticipantTypeId;
-        private int _lOperationRuleId;
-        private int _lLifeCycleStepId;
+        private int _iParticipantTypeId;
+        private int _iOperationRuleId;
+        private int _iLifeCycleStepId;
         private long _lOperationId;        
         private long _lTenantId;
         private long _lRoleId;
         /// <summary>
         /// Object identifiers are Guids while object types are long ids.
         /// </summary>
-        private System.Guid _iObjectId;
+        private System.Guid _gObjectId;
         private long _lObjectTypeId;
         /// <summary>
         /// Select and update clauses are opaque strings here; nothing in this class checks or
@@ -37,7 +33,7 @@ namespace BrimeRia.Infra.Security.Entities
         /// Kept apart from LifeCycleStepId, so the object's own step and the permission's step can
         /// differ.
         /// </summary>
-        private int _lObjectLifeCycleStepId;
+        private int _iObjectLifeCycleStepId;
         private System.Guid _gParticipantId;
 
         [DataMember]
@@ -58,11 +54,11 @@ namespace BrimeRia.Infra.Security.Entities
         {
             get
             {
-                return _lParticipantTypeId;
+                return _iParticipantTypeId;
             }
             set
             {
-                _lParticipantTypeId = value;
+                _iParticipantTypeId = value;
             }
         }        
 
@@ -84,11 +80,11 @@ namespace BrimeRia.Infra.Security.Entities
         {
             get
             {
-                return _lOperationRuleId;
+                return _iOperationRuleId;
             }
             set
             {
-                _lOperationRuleId = value;
+                _iOperationRuleId = value;
             }
         }
 
@@ -123,11 +119,11 @@ namespace BrimeRia.Infra.Security.Entities
         {
             get
             {
-                return _lLifeCycleStepId;
+                return _iLifeCycleStepId;
             }
             set
             {
-                _lLifeCycleStepId = value;
+                _iLifeCycleStepId = value;
             }
         }
 
@@ -176,11 +172,11 @@ namespace BrimeRia.Infra.Security.Entities
         {
             get
             {
-                return _iObjectId;
+                return _gObjectId;
             }
             set
             {
-                _iObjectId = value;
+                _gObjectId = value;
             }
         }
 
@@ -203,11 +199,11 @@ namespace BrimeRia.Infra.Security.Entities
         {
             get
             {
-                return _lObjectLifeCycleStepId;
+                return _iObjectLifeCycleStepId;
             }
             set
             {
-                _lObjectLifeCycleStepId = value;
+                _iObjectLifeCycleStepId = value;
             }
         }
 

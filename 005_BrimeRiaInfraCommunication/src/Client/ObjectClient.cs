@@ -20,7 +20,7 @@ namespace BrimeRia.Infra.Communication.Client
 		/// <summary>
 		/// A no-op handler for callers that must pass a non-null callback.
 		/// </summary>
-		public static EventHandler<ClientEventArgs> EmptyCallback = (e, s) => { return; };
+		public static EventHandler<ClientEventArgs> EmptyCallback = (sender, e) => { return; };
 
 		private Thread WorkerThread;
 		public bool IsServiceCallsAsyncMode = false;
@@ -206,10 +206,10 @@ namespace BrimeRia.Infra.Communication.Client
 		{
 			// The channel is disposed, and the factory too unless GetChannelFactory cached it to
 			// be shared.
-			var tclie = Channel as IDisposable;
-			if (tclie != null)
+			var disposableChannel = Channel as IDisposable;
+			if (disposableChannel != null)
 			{
-				tclie.Dispose();
+				disposableChannel.Dispose();
 				Channel = null;
 			}
 			lock (factories)
