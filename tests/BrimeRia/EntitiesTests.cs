@@ -83,7 +83,7 @@ namespace Backend.Tests.BrimeRia
         [Theory, InlineData(typeof(ErrorCodesApp)), InlineData(typeof(ErrorCodesSec)), InlineData(typeof(ErrorCodesVal))]
         public void ErrorCodesReturnTheTextsTheirSummariesShow(Type codes)
         {
-            var designer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "006_BrimeRiaInfraExceptionHandlingEn", "src", codes.Name + ".Designer.cs");
+            var designer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "BrimeRia.Infra.ExceptionHandling.Entities", "src", codes.Name + ".Designer.cs");
             var summaries = Regex.Matches(File.ReadAllText(designer).Replace("///", ""), @"similar to\s+(.*?)\.\s*</summary>\s*public static string (\w+)", RegexOptions.Singleline);
             Assert.Equal(codes.GetProperties(BindingFlags.Public | BindingFlags.Static).Count(p => p.PropertyType == typeof(string)), summaries.Count);
             foreach (Match summary in summaries)
